@@ -1,0 +1,29 @@
+using System;
+
+
+using System.Management.Automation;
+
+namespace BrisaZa
+{
+    /// <summary>
+    /// Saves a functional role to the system configuration
+    /// </summary>
+    [Cmdlet(VerbsCommon.Set, "DDIFunctionalRole" )]
+    public class SetDDIFunctionalRoleCmd : DDIPSCmdlet
+    {
+        /// <summary>
+        /// The name of this role
+        /// </summary>
+        [Parameter(Mandatory = true)]
+        public String Name { get; set; }
+
+        protected override void ProcessRecord()
+        {
+            base.ProcessRecord();
+
+            // The configuration is loaded, which may create HomeDir, but nothing is changed or
+            // saved.
+            var config = base.GetServerConfig();
+        }
+    }
+}
