@@ -174,6 +174,7 @@ namespace CYMEVEL.Data.Csv
                         col.ReadOnly = column.ReadOnly;
                         result.Columns.Add(col);
                     }
+                    table = result;
                 }
             }
 

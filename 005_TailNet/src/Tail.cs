@@ -152,11 +152,11 @@ namespace TailNet
             {
                 using (StreamReader reader = new StreamReader(stream))
                 {
-                    // A zero offset means nothing has been read yet, so the first pass starts at
+                    // A negative offset means nothing has been read yet, so the first pass starts at
                     // the current end of the file and prints only lines written after that point.
                     // An offset past the end means the file was truncated or replaced, so reading
                     // restarts from the beginning.
-                    if (lastMaxOffset == 0)
+                    if (lastMaxOffset < 0)
                         lastMaxOffset = reader.BaseStream.Length;
                     else if (lastMaxOffset > reader.BaseStream.Length)
                         lastMaxOffset = 0;
@@ -271,7 +271,7 @@ namespace TailNet
             if (string.IsNullOrEmpty(fileName))
                 throw new ArgumentException("Parameter fileName cannot be empty");
 
-            long lastMaxOffset = 0;
+            long lastMaxOffset = -1;
 
             do
             {

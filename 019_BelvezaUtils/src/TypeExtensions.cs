@@ -32,9 +32,6 @@ namespace Belveza.Utils
                 Type srcType = src.GetType();
                 Type dstType = dst.GetType();
 
-                bool isSrcNullableType = srcType.IsNullableType();
-                bool isDstNullableType = dstType.IsNullableType();
-
                 foreach (var prop in srcType.GetProperties(BindingFlags.Public | BindingFlags.Instance))
                 {
                     if (prop.CanRead)
@@ -44,11 +41,13 @@ namespace Belveza.Utils
                         var setter = dstType.GetProperty(prop.Name, BindingFlags.Public | BindingFlags.Instance);
                         if (setter != null)
                         {
+                            bool isSrcNullableType = prop.PropertyType.IsNullableType();
+                            bool isDstNullableType = setter.PropertyType.IsNullableType();
                             object oValue = null;
                             try
                             {
                                 oValue = prop.GetValue(src);
-                                if (isSrcNullableType)
+                                if (isSrcNullableType || isDstNullableType)
                                 {
                                     if (isDstNullableType)
                                         setter.SetValue(dst, oValue);
