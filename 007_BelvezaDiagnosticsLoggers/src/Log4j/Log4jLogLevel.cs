@@ -30,6 +30,10 @@ namespace Belveza.Diagnostics.Loggers.Log4j
 		/// </summary>
 		DEBUG,
 		/// <summary>
+		/// Level that determines that only TRACE .. FATAL logging output should be captured
+		/// </summary>
+		TRACE,
+		/// <summary>
 		/// Level that determines that all logging output should be captured
 		/// </summary>
 		ALL

@@ -222,7 +222,7 @@ namespace Belveza.Diagnostics.Loggers.Log4j
 				var val = appender.PropertiesValueObject;
 				if (val == null)
 				{
-					val = new JavaPropertiesFile.JavaPropertyValue() { Name = "log4j.appender." + appender.Name };
+					m_propsFile.Entries.Add(val = appender.PropertiesValueObject = new JavaPropertiesFile.JavaPropertyValue() { Name = "log4j.appender." + appender.Name });
 				}
 
 				val.Value = appender.ClassName;
@@ -232,7 +232,7 @@ namespace Belveza.Diagnostics.Loggers.Log4j
 					val = prop.PropertiesValueObject;
 					if (val == null)
 					{
-						val = new JavaPropertiesFile.JavaPropertyValue();
+						m_propsFile.Entries.Add(val = prop.PropertiesValueObject = new JavaPropertiesFile.JavaPropertyValue());
 					}
 
 					// Each property's key is rebuilt from the current appender and property names,

@@ -384,7 +384,8 @@ namespace Belveza.Diagnostics.Loggers.Log4j
 
         public static void TailLogFile(string fileName, string filter = null)
         {
-            string[] tryProcessNames = new string[] { "TailNet.exe", "tail.exe" };
+            // TailNet.exe beside the program comes first, as Windows looks there before the PATH.
+            string[] tryProcessNames = new string[] { Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "TailNet.exe"), "TailNet.exe", "tail.exe" };
             bool success = false;
             // Each tool is tried in order; a start failure moves on to the next one.
             for (int pc = 0; pc < tryProcessNames.Length; pc++)
