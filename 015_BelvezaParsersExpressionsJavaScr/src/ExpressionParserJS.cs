@@ -63,10 +63,9 @@ namespace Belveza.Parsers.Expressions.JavaScript
         /// <param name="scriptCode"></param>
         void collectJavaScriptFunctions(string scriptCode)
         {
-            // Captures a named function and its parameter list; the list may hold only word
-            // characters, spaces and commas, so a declaration with default values or destructuring
-            // gets no parameter group and is registered with no parameters.
-            Regex regEx = new Regex(@"function\s+(\w+)\(([\w\s,]+)?\)");
+            // Captures a named function and its parameter names; a declaration with default values
+            // is registered with the names up to the first one that has a default value.
+            Regex regEx = new Regex(@"function\s+(\w+)\(\s*(\w+(?:\s*,\s*\w+)*)?[^)]*\)");
             foreach (Match matches in regEx.Matches(scriptCode))
             {
                 string functionName = matches.Groups[1].Value;
