@@ -10,9 +10,12 @@ namespace BrisaZa
     /// Copies an import job under a new name and saves the configuration only when the copy reports
     /// success.
     /// </summary>
+    [Cmdlet(VerbsCommon.Copy, "DDIImportJob")]
     public class CopyDDIImportJobCmd : DDIPSCmdlet
     {
+        [Parameter(Mandatory = true, Position = 0)]
         public String SrcName { get; set; }
+        [Parameter(Mandatory = false, Position = 1)]
         public String DstName { get; set; } = null;
 
         protected override void ProcessRecord()

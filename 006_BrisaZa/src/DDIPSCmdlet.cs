@@ -56,12 +56,14 @@ namespace BrisaZa
 
                 ServerConfig full = null;
 
-                // When res\conf\server.xml does not exist, an empty configuration is returned
-                // instead of an error.
+                // When res\conf\server.xml does not exist, an empty configuration bound to that
+                // path is returned instead of an error.
                 if (File.Exists(serverXML))
                     full = ServerConfig.FromFile(serverXML);
                 else
-                    full = new ServerConfig();
+                    full = new ServerConfig(serverXML);
+
+                full.AutoBackup = MakeBackupOnSave;
 
                 ServerConfig = full;
                 return full;

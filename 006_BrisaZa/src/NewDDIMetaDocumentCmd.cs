@@ -232,6 +232,8 @@ namespace BrisaZa
 
                         String url = Sord.docVersion.url;
 
+                        Directory.CreateDirectory(actualOutputDir);
+
                         using (WebClient client = new WebClient())
                         {
                             // The downloaded file is prefixed with the Sord guid so that equal
@@ -287,7 +289,10 @@ namespace BrisaZa
                 if (!String.IsNullOrEmpty(FileName))
                     fileName = Path.Combine(baseDir, FileName);
                 else
+                {
+                    d.EnsureGuid();
                     fileName = Path.Combine(baseDir, d.Guid.ToString() + ".xml");
+                }
 
                 d.Save(fileName);
             }

@@ -20,11 +20,13 @@ namespace BrisaZa
        
 
         /// <summary>
-        /// Only runs the base processing; AliasName is accepted but not otherwise used.
+        /// Writes the import job with that alias.
         /// </summary>
         protected override void ProcessRecord()
         {
             base.ProcessRecord();
+
+            WriteObject(base.GetServerConfig().ImportDirectories.GetByAliasName(AliasName));
         }
     }
 }

@@ -21,9 +21,10 @@ namespace BrisaZa
         {
             base.ProcessRecord();
 
-            // The configuration is loaded, which may create HomeDir, but nothing is changed or
-            // saved.
             var config = base.GetServerConfig();
+
+            config.FunctionalRole = Name;
+            config.Save();
         }
     }
 }

@@ -32,6 +32,7 @@ namespace BrisaZa
         [Parameter(Mandatory = false)]
         public String Description { get; set; } = null;
 
+        [Parameter(Mandatory = false, ValueFromPipeline = true)]
         public Belveza.Ftp4Elo.Configuration.Action[] Actions { get; set; }
         
 
