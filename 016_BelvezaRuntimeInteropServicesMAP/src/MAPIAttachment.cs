@@ -30,7 +30,7 @@ namespace Belveza.Runtime.InteropServices.MAPI
 			set {
 				m_attachmentData=value;
 
-				STATSTG statstg;
+				System.Runtime.InteropServices.ComTypes.STATSTG statstg;
 
 				// Preset to zero so data of any other type, such as a System.IO.Stream, leaves
 				// Size at 0.

@@ -583,7 +583,7 @@ namespace Belveza.Runtime.InteropServices.MAPI
             // PtagConstant   = The first four bytes are a constant which identifies the property.
             // Unknown Flags  = Second four bytes are unknown, possibly something to do with changeability or include in recipient row?
             // PropValue      = Eight bytes which contain the value of the property, length and content depends on type (see above and particular property type)
-            for (; i + 16 < bytes.Length; i += 16)
+            for (; i + 16 <= bytes.Length; i += 16)
             {
                 // PROPERTY TYPES (only the ones we need here and their descriptions are listed below!)
                 // http://msdn.microsoft.com/en-us/library/cc979584.aspx
@@ -718,7 +718,7 @@ namespace Belveza.Runtime.InteropServices.MAPI
 
             stg.EnumElements(0, IntPtr.Zero, 0, out enumSTGTG);
 
-            STATSTG[] rgElt = new STATSTG[1];
+            System.Runtime.InteropServices.ComTypes.STATSTG[] rgElt = new System.Runtime.InteropServices.ComTypes.STATSTG[1];
             UInt32 celtFetched = 0;
 
             while (true)
@@ -945,7 +945,7 @@ namespace Belveza.Runtime.InteropServices.MAPI
 
             stg.EnumElements(0, IntPtr.Zero, 0, out enumSTGTG);
 
-            STATSTG[] rgElt = new STATSTG[1];
+            System.Runtime.InteropServices.ComTypes.STATSTG[] rgElt = new System.Runtime.InteropServices.ComTypes.STATSTG[1];
             UInt32 celtFetched = 0;
 
             while (true)
@@ -1179,6 +1179,7 @@ namespace Belveza.Runtime.InteropServices.MAPI
                     readStorageDirect(attachmentStorage, mapiAttachment, false);
 
                     ((MAPIMessage)mapiObject).Attachments.Add(mapiAttachment);
+                    mapiAttachment.Parent = ((MAPIMessage)mapiObject).Attachments;
 
                     // The attachment keeps its storage open. It is released through the
                     // attachment's own Dispose, which MAPIMessage.Dispose calls.
@@ -1698,6 +1699,7 @@ namespace Belveza.Runtime.InteropServices.MAPI
             mapiMessage.HTMLBody = message.BodyHtmlText;
             mapiMessage.TextBody = message.BodyText;
             mapiMessage.Subject = message.Subject;
+            mapiMessage.TransportHeaders = message.Header.ToString();
             mapiMessage.DateCreated = message.Date;
             mapiMessage.DateReceived = message.Date;
 
@@ -1833,6 +1835,7 @@ namespace Belveza.Runtime.InteropServices.MAPI
                 catch (Exception) { }
 
                 mapiMessage.Attachments.Add(mapiAttachment);
+                mapiAttachment.Parent = mapiMessage.Attachments;
 
             }
 

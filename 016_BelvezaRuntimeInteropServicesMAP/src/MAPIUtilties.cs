@@ -233,10 +233,10 @@ namespace Belveza.Runtime.InteropServices.MAPI
                                     List<PropTag> propTags2 = new List<PropTag>();
                                     List<object> values2 = new List<object>();
 
-                                    propTags2.Add(PropTag.AttachFilename);
+                                    propTags2.Add(PropTag.PR_ATTACH_FILENAME);
                                     values2.Add(Path.GetFileName(fileNames[i]));
 
-                                    propTags2.Add(PropTag.AttachLongFilename);
+                                    propTags2.Add(PropTag.PR_ATTACH_LONG_FILENAME);
                                     values2.Add(Path.GetFileName(fileNames[i]));
                                     // iStg is still the storage holding the new stream, so the
                                     // name and size properties are written beside it.
@@ -247,7 +247,7 @@ namespace Belveza.Runtime.InteropServices.MAPI
                                     //SetFileSize
                                     List<PropTag> propTags3 = new List<PropTag>();
                                     List<object> values3 = new List<object>();
-                                    propTags3.Add(PropTag.AttachSize);
+                                    propTags3.Add(PropTag.PR_ATTACH_SIZE);
                                     // The byte count of the file just written.
                                     values3.Add(inBuffer.Length);
                                     MAPIMessage.patchPropertyStream(8, iStg,
