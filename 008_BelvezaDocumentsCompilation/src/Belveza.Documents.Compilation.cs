@@ -69,18 +69,6 @@ public class WordTemplateCompiler
     public void UpdateContentControls(DataSet ds, WordprocessingDocument doc)
     {
         var contentControls = doc.ContentControls();
-        GlossaryDocumentPart glossaryPart = null;
-        foreach (var part in doc.GetAllParts())
-        {
-            if (part is GlossaryDocumentPart)
-            {
-                glossaryPart = (GlossaryDocumentPart)part;
-            }
-        }
-
-        // Content controls are only processed when the package has a glossary part; without one
-        // the method does nothing.
-        if (glossaryPart != null)
         {
             foreach (OpenXmlElement control in contentControls)
             {
@@ -162,10 +150,10 @@ public class WordTemplateCompiler
                     foreach (DataTable table in ds.Tables)
                     {
                         // Tables that have a repeating template row are skipped here and filled
-                        // below; every other table only contributes its first row.
+                        // below; the main table contributes row i, every other table its first row.
                         if (!targetTableRows.ContainsKey(table.TableName) && table.Rows.Count > 0)
                         {
-                            var repRow = table.Rows[0];
+                            var repRow = table.Equals(dt) ? inputRow : table.Rows[0];
                             foreach (DataColumn dc in table.Columns)
                             {
                                 var val = convertValToString(repRow[dc.ColumnName]);

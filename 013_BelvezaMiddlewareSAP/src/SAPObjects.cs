@@ -94,9 +94,8 @@ namespace Belveza.Middleware.SAP
                     url += "?sap_index=" + repository;
                 }
                 m_lastUrl = url;
-                // User name and password are joined with a colon and Base64-encoded as ASCII, so
-                // non-ASCII characters do not survive.
-                var Credentials = "Basic " + Convert.ToBase64String(Encoding.ASCII.GetBytes(string.Format("{0}:{1}", m_userName, m_password)));
+                // User name and password are joined with a colon and Base64-encoded as UTF-8.
+                var Credentials = "Basic " + Convert.ToBase64String(Encoding.UTF8.GetBytes(string.Format("{0}:{1}", m_userName, m_password)));
                 var jsonData = stack.ToJson();
                 // Headers are cleared before adding authorization so the request carries only this
                 // header.

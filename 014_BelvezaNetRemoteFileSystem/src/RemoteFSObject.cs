@@ -102,6 +102,8 @@ namespace Belveza.Net.RemoteFileSystem
 					}
 				}
 			}
+			else if (method == "POST")
+				l_webReq.ContentLength = 0; // Mono sends no Content-Length for an empty POST otherwise (411)
 
 			// Traverse responseStream
 			l_webRsp = (HttpWebResponse)l_webReq.GetResponse();
