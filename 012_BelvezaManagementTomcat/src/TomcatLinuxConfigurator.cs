@@ -64,6 +64,7 @@ namespace Belveza.Management.Tomcat
                 ci.UserName = m_options.ComputerUserName;
                 ci.Password = m_options.ComputerPassword;
                 ci.HostName = m_options.ComputerName;
+                ci.Port = m_options.ComputerPort;
                 CommandRunner runner = new CommandRunner(ci);
                 m_commandRunner = runner;
             }
@@ -71,14 +72,14 @@ namespace Belveza.Management.Tomcat
         }
 
         /// <summary>
-        /// Password authentication on fixed port 22. The client connects once on first use and
+        /// Password authentication on ComputerPort. The client connects once on first use and
         /// stays connected until Dispose.
         /// </summary>
         private SftpClient getSftpClient()
         {
             if(m_sftpClient ==null)
             {
-                PasswordConnectionInfo ci = new PasswordConnectionInfo(m_options.ComputerName, 22, m_options.ComputerUserName, m_options.ComputerPassword);
+                PasswordConnectionInfo ci = new PasswordConnectionInfo(m_options.ComputerName, m_options.ComputerPort, m_options.ComputerUserName, m_options.ComputerPassword);
                 SftpClient sftp = new SftpClient(ci);
                 sftp.Connect();
                 m_sftpClient = sftp;
@@ -125,16 +126,17 @@ namespace Belveza.Management.Tomcat
                 tomcatUser = "tomcat";
             }
             // JvmPath that is empty or "auto" triggers detection. readlink resolves symlinks, then
-            // three parent steps go from .../jre/bin/java to the JVM home. For example,
-            // /usr/lib/jvm/x/jre/bin/java becomes /usr/lib/jvm/x. Windows Path turns slashes into
-            // backslashes, so Replace restores them.
+            // two parent steps go from .../bin/java to the JVM home, and a third leaves a jre dir.
+            // For example, /usr/lib/jvm/x/jre/bin/java and /usr/lib/jvm/x/bin/java become
+            // /usr/lib/jvm/x. Windows Path turns slashes into backslashes, so Replace restores them.
             if(string.IsNullOrEmpty(m_options.JvmPath) || m_options.JvmPath.CompareTo("auto") == 0)
             {
                 string[] javaFiles= splitWhereIsFileNames(getCommandRunner().RunCommand("whereis -b java"));
                 if(javaFiles.Length > 0)
                 {
                     jvmPath = getCommandRunner().RunCommand(string.Format("readlink -f {0}", quoteShellArgument(javaFiles[0]))).Trim();
-                    jvmPath = Path.GetDirectoryName(Path.GetDirectoryName(Path.GetDirectoryName(jvmPath))).Replace("\\", "/");
+                    jvmPath = Path.GetDirectoryName(Path.GetDirectoryName(jvmPath));
+                    jvmPath = (Path.GetFileName(jvmPath) == "jre" ? Path.GetDirectoryName(jvmPath) : jvmPath).Replace("\\", "/");
                 }
                 else
                 {
@@ -199,6 +201,10 @@ namespace Belveza.Management.Tomcat
         public override void DeleteService()
         {
           
+        }
+
+        public override void ConfigureDataSource(TomcatDataSource dataSource)
+        {
         }
 
         override public void ConfigureUser(string userName, string password, string roles)

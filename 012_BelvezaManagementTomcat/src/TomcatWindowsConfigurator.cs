@@ -36,6 +36,10 @@ namespace Belveza.Management.Tomcat
 			}
 			else {
 				if (digest.ToLower() == "sha256") digest = "sha-256";
+				if (credHandler == null) {
+					credHandler = (XmlElement) realm.AppendChild(res.doc.CreateElement("CredentialHandler"));
+					credHandler.SetAttribute("className", "org.apache.catalina.realm.MessageDigestCredentialHandler");
+				}
 				credHandler.SetAttribute("algorithm", digest);
 			}
 
@@ -198,15 +202,15 @@ namespace Belveza.Management.Tomcat
 					xpath = "ns:" + xpath;
 				}
 
-				var userEl = root.SelectSingleNode(string.Format(xpath + "[@name='{0}']", userName), ns) as XmlElement;
+				var userEl = root.SelectSingleNode(string.Format(xpath + "[@username='{0}' or @name='{0}']", userName), ns) as XmlElement;
 				if (userEl == null) {
 					userEl = root.AppendChild(doc.CreateElement("user", root.NamespaceURI)) as XmlElement;
-					userEl.SetAttribute("name", userName);
+					userEl.SetAttribute("username", userName);
 				}
 
 				if (!string.IsNullOrEmpty(password)) {
 					var passwordValue = password;
-					if (m_options.PasswordHashType != PasswordHashType.Plain) {
+					if (m_options.PasswordHashType != PasswordHashType.None) {
 						if (m_options.PasswordHashType == PasswordHashType.MD5)
 							passwordValue = Belveza.Security.Utils.MD5(password);
 						else if (m_options.PasswordHashType == PasswordHashType.SHA256)
@@ -219,7 +223,7 @@ namespace Belveza.Management.Tomcat
 				if (!string.IsNullOrEmpty(roles)) {
 					roles = roles.Trim();
 					var existingRolesString = userEl.GetAttribute("roles");
-					if (roles.Contains("+") || roles.Contains("-")) {
+					if (roles.Split(',').Any(r => r.Trim().StartsWith("+") || r.Trim().StartsWith("-"))) {
 						// This could be "+"" or "-" meaning to add or substract roles
 						var existingRoles = new List<string>();
 
@@ -268,7 +272,7 @@ namespace Belveza.Management.Tomcat
 				using (WebClient client = new WebClient()) {
 					tempFile = Path.GetTempFileName();
 					try {
-						client.DownloadFile(m_options.DownloadURL, outputFile);
+						client.DownloadFile(m_options.DownloadURL, outputFile = tempFile);
 					}
 					catch (Exception e) {
 						if (File.Exists(outputFile)) File.Delete(outputFile);
@@ -278,6 +282,11 @@ namespace Belveza.Management.Tomcat
 			}
 
 			if (!string.IsNullOrEmpty(outputFile)) {
+				// The zip holds one apache-tomcat-* folder, which becomes HomePath.
+				var unpackDir = outputFile + ".dir";
+				System.IO.Compression.ZipFile.ExtractToDirectory(outputFile, unpackDir);
+				Directory.Move(Directory.GetDirectories(unpackDir, "apache*")[0], m_options.HomePath);
+				Directory.Delete(unpackDir, true);
 				File.Delete(outputFile);
 			}
 		}

@@ -25,11 +25,11 @@ namespace Belveza.Management.Tomcat
 
             Type tt = typeof(T);
 
-            // Attributes with no matching property are dropped, and OtherAttributes is not filled
-            // here.
+            // Attributes with no matching property go into OtherAttributes.
             foreach (XmlAttribute xa in ele.Attributes)
             {
                 string attrName = xa.Name;
+                bool found = false;
 
 
                 foreach (PropertyInfo pi in tt.GetProperties(BindingFlags.Public | BindingFlags.Instance))
@@ -50,6 +50,7 @@ namespace Belveza.Management.Tomcat
                     if (propText.Equals(attrName))
                     {
                         // found property for element attribute
+                        found = true;
                         string valueObj = xa.Value;
                         if (!ReferenceEquals(valueObj, null))
                         {
@@ -63,6 +64,8 @@ namespace Belveza.Management.Tomcat
                     }
 
                 }
+                if (!found)
+                    ((TomcatXmlElement<T>)(object)ret).OtherAttributes[attrName] = xa.Value;
             }
 
             return ret;
