@@ -46,7 +46,7 @@ namespace Belveza.Net
 
             List<AuthenticationMethod> authList = new List<AuthenticationMethod>();
             authList.Add(new PasswordAuthenticationMethod(m_config.UserName, m_config.Password));
-            ConnectionInfo ci = new ConnectionInfo(url.Host, url.Port, m_config.UserName, authList.ToArray());
+            ConnectionInfo ci = new ConnectionInfo(url.Host, url.Port == -1 ? 22 : url.Port, m_config.UserName, authList.ToArray());
 
             m_innerClient = new Renci.SshNet.SftpClient(ci);
             m_innerClient.Connect();
