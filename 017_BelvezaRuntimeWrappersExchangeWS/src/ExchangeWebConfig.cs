@@ -27,7 +27,7 @@ namespace Belveza.Runtime.Wrappers.ExchangeWS
                 PropertyInfo pi= typeof(ExchangeWebConfig).GetProperty(argName, BindingFlags.IgnoreCase | BindingFlags.Instance | BindingFlags.Public | BindingFlags.GetProperty);
                 if (pi != null)
                 {
-                    pi.SetValue(wc, args[++i],null);
+                    pi.SetValue(wc, Convert.ChangeType(args[++i], pi.PropertyType), null);
                 }
                 else
                 {
