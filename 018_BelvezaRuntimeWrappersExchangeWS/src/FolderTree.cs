@@ -244,6 +244,4 @@ namespace Belveza.Runtime.Wrappers.ExchangeWS.UI
         }
 
     }
-
-    public delegate void FolderSelectedEventHandler(object sender, ItemExchangeTag tag);
 }

@@ -340,7 +340,7 @@ namespace DevExpress.XtraBars
 		}
 	}
 
-	public class BarManager : Component
+	public partial class BarManager : Component
 	{
 	}
 

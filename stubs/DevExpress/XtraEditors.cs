@@ -7,7 +7,7 @@ using DevExpress.XtraEditors.Controls;
 namespace DevExpress.XtraEditors
 {
 	/// <summary>A plain Form with icon options.</summary>
-	public class XtraForm : Form
+	public partial class XtraForm : Form
 	{
 		public XtraForm()
 		{

@@ -4,7 +4,7 @@ using DevExpress.XtraGrid.Views.Base;
 
 namespace DevExpress.XtraGrid
 {
-	public class GridControl : DataGridView
+	public partial class GridControl : DataGridView
 	{
 		BaseView m_focusedView;
 
