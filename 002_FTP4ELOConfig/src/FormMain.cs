@@ -198,7 +198,7 @@ namespace FTP4ELOConfig
 
 							// Use shell execute for browsers and local files
 							psi.UseShellExecute = true;
-							using (Process p = Process.Start(psi)) { }
+							using (Process p = ShellTools.Open(psi.FileName)) { }
 						}
 						catch (Exception ex)
 						{
@@ -236,7 +236,7 @@ namespace FTP4ELOConfig
 
 		private void btnSiteLink_ItemPress(object sender, ItemClickEventArgs e)
 		{
-			Process.Start(m_ftp4EloDashboard.Branding.VendorURL);
+			ShellTools.Open(m_ftp4EloDashboard.Branding.VendorURL);
 		}
 
 		private void btnClose_ItemClick(object sender, ItemClickEventArgs e)
@@ -302,7 +302,7 @@ namespace FTP4ELOConfig
 		{
 			string url = m_ftp4EloDashboard.Branding.VendorURL;
 			if (!string.IsNullOrEmpty(url))
-				Process.Start(url);
+				ShellTools.Open(url);
 			else
 				XtraMessageBox.Show("No vendor URL has been provided in branding.");
 		}
@@ -813,7 +813,7 @@ namespace FTP4ELOConfig
 			data.Add(Program.ServerConfig);
 			report.DataSource = data;
 			report.ExportToPdf(fileName);
-			System.Diagnostics.Process.Start(fileName);
+			ShellTools.Open(fileName);
 		}
 
 		private void miExportEnvAsText_ItemClick(object sender, ItemClickEventArgs e)
@@ -828,7 +828,7 @@ namespace FTP4ELOConfig
 				allLines.Add(key + "\t" + exprDict[key]?.ToString());
 			}
 			System.IO.File.WriteAllLines(fileName, allLines.ToArray());
-			System.Diagnostics.Process.Start(fileName);
+			ShellTools.Open(fileName);
 		}
 
 		private void miExportImportJobs_ItemClick(object sender, ItemClickEventArgs e)
@@ -863,7 +863,7 @@ namespace FTP4ELOConfig
 					outDir = System.IO.Path.Combine(outDir, importDefinition.Id + ".xml");
 					importDefinition.Save(outDir);
 				}
-				System.Diagnostics.Process.Start(exportDir);
+				ShellTools.Open(exportDir);
 			}
 			else
 			{

@@ -325,10 +325,9 @@ namespace FTP4ELOConfig {
           Ftp4EloConfigDashboard.EnabledFeatures = fl;
         }
 
-        // A channel from the command line takes precedence over the file. The file text is used as
-        // read, without trimming.
+        // A channel from the command line takes precedence over the file (its text trimmed).
         if (string.IsNullOrEmpty(UpdateChannel) && File.Exists(updatechannelFile)) {
-          UpdateChannel = File.ReadAllText(updatechannelFile);
+          UpdateChannel = File.ReadAllText(updatechannelFile).Trim();
         }
 
         if(string.IsNullOrEmpty(UpdateChannel)) {

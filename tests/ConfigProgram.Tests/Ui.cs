@@ -9,6 +9,7 @@ using System.Threading;
 using System.Windows.Forms;
 using Belveza.Ftp4Elo.Configuration;
 using Belveza.Ftp4Elo.Configuration.UI;
+using ConfigProgramJobs.Tests;
 using FTP4ELOConfig;
 using Xunit;
 using Action = System.Action;
@@ -120,11 +121,13 @@ namespace ConfigProgram.Tests
             }
         }
 
-        /// <summary>Calls a handler whose last step opens a file or folder with the desktop (Process.Start), which Mono
-        /// here cannot (Win32Exception).</summary>
-        public static void HandlerOpening(FormMain form, string name)
+        /// <summary>Calls a handler whose last step opens a file or folder with the desktop (xdg-open, faked);
+        /// returns what it opened.</summary>
+        public static string HandlerOpening(FormMain form, string name)
         {
-            Assert.Throws<System.ComponentModel.Win32Exception>(() => Handler(form, name));
+            FakePrograms.Reset("xdg-open");
+            Handler(form, name);
+            return FakePrograms.Run("xdg-open")[0];
         }
 
         /// <summary>Runs Program.Main with args; whileOpen sees the main window, which is closed afterwards.</summary>
