@@ -41,14 +41,15 @@ namespace BrisaZa
 
             if ( c != null )
             {
-                // Repositories are matched by alias, ignoring case; only the endpoint and user
-                // name are assigned.
+                // Repositories are matched by alias, ignoring case; the endpoint, user name and
+                // password are assigned.
                 var existingRepo = c.Repositories.Where(i => String.Compare(i.AliasName, 
                     AliasName, true) == 0).FirstOrDefault();
 
                 // Other repository settings remain as they were; the change is not saved here.
                 existingRepo.EndPointURL = EndPointURL;
                 existingRepo.UserName = UserName;
+                existingRepo.Password = Password;
 
                 WriteObject(existingRepo);
             }

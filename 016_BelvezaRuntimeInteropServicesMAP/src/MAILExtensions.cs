@@ -22,7 +22,7 @@ namespace Belveza.Runtime.InteropServices.MAPI
             List<string> emails2 = new List<string>();
             List<MAILAddress.MailAddressType> types = new List<MAILAddress.MailAddressType>();
 
-            Regex reg = new Regex(@"(?<Name>(""|')([^\""'])+(""|'))(\s)?(?<Email>((<|\()([^>)])+(>|\))))?|(?<Email2>(^\S+@\S+\.\S+))");
+            Regex reg = new Regex(@"(?<Name>(""|')([^\""'])+(""|'))(\s)?(?<Email>((<|\()([^>)])+(>|\))))?|(?<Email2>([^\s,;<>]+@[^\s,;<>]+\.[^\s,;<>]+))");
 
             // The three lists are indexed in parallel by types: slot 0 is To, 1 is From, 2 is CC,
             // so every Add must keep this order.

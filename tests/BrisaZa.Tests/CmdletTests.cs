@@ -153,10 +153,11 @@ Copy-DDIImportJob -HomeDir $h A B");
         {
             WriteServerXml();
 
-            var repo = Run("Set-DDIRepository -HomeDir $h -AliasName archive -EndPointURL http://127.0.0.1:8080/ix -UserName admin").Single();
+            var repo = Run("Set-DDIRepository -HomeDir $h -AliasName archive -EndPointURL http://127.0.0.1:8080/ix -UserName admin -Password s3cret").Single();
 
             Assert.Equal("http://127.0.0.1:8080/ix", repo.Properties["EndPointURL"].Value);
             Assert.Equal("admin", repo.Properties["UserName"].Value);
+            Assert.Equal("s3cret", repo.Properties["Password"].Value);
         }
 
         [Fact]

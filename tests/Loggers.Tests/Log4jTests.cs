@@ -16,7 +16,8 @@ namespace Loggers.Tests
             "! file appender\n" +
             "log4j.appender.FI=org.apache.log4j.RollingFileAppender\n" +
             "log4j.appender.FI.layout.ConversionPattern=%d %-5p %m%n\n" +
-            "log4j.logger.app=DEBUG\n";
+            "log4j.logger.app.db=DEBUG\n" +
+            "log4j.logger.app.web=WARN\n";
 
         private static string TempDir()
         {
@@ -37,7 +38,8 @@ namespace Loggers.Tests
         {
             string file = WriteProps(Props);
             var stf = Log4jSettingsFile.FromFile(file);
-            stf.Loggers.GetByName("logger.app").Level = Log4jLogLevel.TRACE;
+            stf.Loggers.GetByName("app.db").Level = Log4jLogLevel.TRACE;
+            stf.Loggers.Add(new Log4jLogger { Name = "app.mail", Level = Log4jLogLevel.ERROR });
             stf.Appenders.GetByName("FI").Properties.GetByName("layout.ConversionPattern").Value = "%m%n";
             var console = new Log4jAppender { Name = "CON", ClassName = "org.apache.log4j.ConsoleAppender" };
             console.Properties.Add(new Log4jAppenderProperty { Name = "Target", Value = "System.out" });
@@ -50,7 +52,9 @@ namespace Loggers.Tests
             Assert.StartsWith("# root logger\nlog4j.rootLogger=info, FI, CON\n\n! file appender\n", text.Replace("\r", ""));
             Assert.Single(text.Split('\n'), l => l.StartsWith("log4j.appender.CON.Target"));
             var again = Log4jSettingsFile.FromFile(file);
-            Assert.Equal(Log4jLogLevel.TRACE, again.Loggers.GetByName("logger.app").Level);
+            Assert.Equal(Log4jLogLevel.TRACE, again.Loggers.GetByName("app.db").Level);
+            Assert.Equal(Log4jLogLevel.WARN, again.Loggers.GetByName("app.web").Level);
+            Assert.Equal(Log4jLogLevel.ERROR, again.Loggers.GetByName("app.mail").Level);
             Assert.Equal("%m%n", again.Appenders.GetByName("FI").Properties.GetByName("layout.ConversionPattern").Value);
             Assert.Equal("org.apache.log4j.ConsoleAppender", again.Appenders.GetByName("CON").ClassName);
             Assert.Equal("System.out", again.Appenders.GetByName("CON").Properties.GetByName("Target").Value);

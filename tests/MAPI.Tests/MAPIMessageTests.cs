@@ -92,6 +92,12 @@ namespace MAPI.Tests
                     "Dora Lang <dora@example.com>[CC]",
                 }, addresses);
             }
+            string bare = Report.Replace("To: \"Bernd Koch\" <bernd@example.com>, \"Carla Roth\" <carla@example.com>", "To: bernd@example.com, carla@example.com");
+            using (MAPIMessage mm = MAPIMessage.FromFile(WriteEml("bare.eml", bare)))
+            {
+                Assert.Equal(new[] { "bernd@example.com", "carla@example.com" },
+                    mm.GetMAILAddresses().Where(a => a.AddressType == MAILAddress.MailAddressType.To).Select(a => a.EmailAddress));
+            }
         }
 
         [Fact]

@@ -28,10 +28,10 @@ namespace Belveza.Diagnostics.Loggers.Log4j
 		/// </summary>
 		private const string REGEX_APPENDER = "log4j\\.appender\\.(?<AppenderName>[^\\.]+)(\\.(?<AppenderOption>.+))?";
 		/// <summary>
-		/// LoggerName keeps the "logger." prefix and stops at the next dot, so "log4j.logger.app"
-		/// gives "logger.app".
+		/// LoggerName is the whole name after "logger.", so "log4j.logger.app.db" gives "app.db"
+		/// (the name SyncPropertiesFile writes back), or "rootLogger".
 		/// </summary>
-		private const string REGEX_LOGGER = "log4j\\.(?<LoggerName>(logger\\.([^\\.]+))|rootLogger)";
+		private const string REGEX_LOGGER = "log4j\\.(logger\\.(?<LoggerName>.+)|(?<LoggerName>rootLogger))";
 
 		/// <summary>
 		/// Gets the <see cref="Log4jAppender"/> objects associated with this file object.
