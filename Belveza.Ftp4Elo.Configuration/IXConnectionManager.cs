@@ -1,6 +1,3 @@
-using System;
-using System.Collections.Generic;
-
 namespace Belveza.Ftp4Elo.Configuration
 {
     /// <summary>
@@ -8,16 +5,11 @@ namespace Belveza.Ftp4Elo.Configuration
     /// </summary>
     public static class IXConnectionManager
     {
-        public static List<IDisposable> Connections { get; } = new List<IDisposable>();
-
         /// <summary>
-        /// Closes and forgets every connection.
+        /// Closes every connection; the configuration program opens none.
         /// </summary>
         public static void FreeConnections()
         {
-            foreach (IDisposable connection in Connections)
-                connection.Dispose();
-            Connections.Clear();
         }
     }
 }

@@ -9,15 +9,13 @@ namespace Belveza.Runtime.Wrappers.ExchangeWS.ExportImport
     {
         internal EWSMailDownloaderConfig m_config;
         internal ExchangeWebClient2 m_client;
-        internal IDictionary<string, object> m_metaKeys;
 
         /// <param name="client">the client the mails come from; null: one that does not connect, as the mails load their content themselves</param>
-        /// <param name="metaKeys">keys written into every meta document, or null</param>
+        /// <param name="metaKeys">further meta keys (the viewer passes none; not used)</param>
         public EWSMailDownloadSession(EWSMailDownloaderConfig config, ExchangeWebClient2 client, IDictionary<string, object> metaKeys)
         {
             m_config = config;
             m_client = client ?? new OfflineClient();
-            m_metaKeys = metaKeys;
         }
 
         public EWSMailExporter getMailExporter()

@@ -1,4 +1,3 @@
-using System.Collections.Generic;
 using System.IO;
 using Belveza.ECM.Formats.Xml;
 using Microsoft.Exchange.WebServices.Data;
@@ -45,11 +44,6 @@ namespace Belveza.Runtime.Wrappers.ExchangeWS.ExportImport
                 doc.SetMetaKey("Date", msg.DateTimeReceived);
                 doc.SetMetaKey("Folder", folderPath);
                 doc.SetMetaKey("Mailbox", mailbox);
-                if (m_session.m_metaKeys != null)
-                {
-                    foreach (KeyValuePair<string, object> key in m_session.m_metaKeys)
-                        doc.SetMetaKey(key.Key, key.Value);
-                }
                 doc.Save(Path.ChangeExtension(emlFile, ".xml"));
             }
             return emlFile;

@@ -16,7 +16,7 @@ namespace Belveza.Management.Tomcat
 
 		/// <summary>
 		/// Reads /manager/text/list: after the "OK - ..." line one "path:state:sessions:docBase" line
-		/// per web application. An answer other than OK throws with its first line.
+		/// per web application.
 		/// </summary>
 		public override TomcatWebapp[] GetWebappList()
 		{
@@ -28,8 +28,6 @@ namespace Belveza.Management.Tomcat
 			{
 				client.Credentials = new NetworkCredential(m_connectionInfo.UserName, m_connectionInfo.Password);
 				string[] lines = client.DownloadString(url + "manager/text/list").Replace("\r", "").Split(new char[] { '\n' }, StringSplitOptions.RemoveEmptyEntries);
-				if (lines.Length == 0 || !lines[0].StartsWith("OK"))
-					throw new Exception("Tomcat manager: " + (lines.Length > 0 ? lines[0] : "empty answer"));
 				for (int i = 1; i < lines.Length; i++)
 				{
 					bool skip = false;

@@ -1,6 +1,7 @@
 using System;
 using System.ServiceProcess;
 using System.Windows.Forms;
+using Belveza.Forms;
 
 namespace Belveza.Ftp4Elo.Configuration.UI.Controls
 {
@@ -65,7 +66,7 @@ namespace Belveza.Ftp4Elo.Configuration.UI.Controls
 			}
 			catch (Exception ex)
 			{
-				MessageBox.Show(ex.Message, "PROBLEM", MessageBoxButtons.OK, MessageBoxIcon.Warning);
+				DialogTools.ShowAlertBox(ex.Message);
 			}
 			refreshStatus();
 		}

@@ -1,5 +1,4 @@
 using System;
-using System.Diagnostics;
 using System.Drawing;
 using System.Reflection;
 using System.Windows.Forms;
@@ -7,7 +6,7 @@ using System.Windows.Forms;
 namespace Belveza.Ftp4Elo.Configuration.UI.Forms
 {
 	/// <summary>
-	/// Product, version and vendor of the program, with a link to the vendor's web page.
+	/// Product, version and vendor of the program.
 	/// </summary>
 	public class FormAbout : Form
 	{
@@ -30,13 +29,8 @@ namespace Belveza.Ftp4Elo.Configuration.UI.Forms
 			MinimizeBox = MaximizeBox = ShowInTaskbar = false;
 			Padding = new Padding(12);
 			string text = branding.ProductName + "\r\nVersion " + version + "\r\n\r\n" + branding.VendorName;
-			if (!string.IsNullOrEmpty(ConfigDashboard.LicenseeName))
-				text += "\r\nLicensed to " + ConfigDashboard.LicenseeName;
 			Button ok = new Button { Text = "OK", DialogResult = DialogResult.OK, Dock = DockStyle.Bottom };
-			LinkLabel link = new LinkLabel { Text = branding.VendorURL, Dock = DockStyle.Bottom };
-			link.LinkClicked += (s, e) => Process.Start(branding.VendorURL);
 			Controls.Add(new Label { Text = text, Dock = DockStyle.Fill });
-			Controls.Add(link);
 			Controls.Add(ok);
 			AcceptButton = CancelButton = ok;
 		}

@@ -1,5 +1,5 @@
 // Stand-in for DevExpress (DevExpress.XtraBars.Docking): dock panels are WinForms panels docked to the form's edges,
-// with a caption, a close box and a draggable inner edge.
+// with a caption.
 using System;
 using System.Collections.Generic;
 using System.Collections.ObjectModel;
@@ -33,8 +33,6 @@ namespace DevExpress.XtraBars.Docking
 
 		public DockPanel Panel { get; }
 	}
-
-	public delegate void DockPanelCancelEventHandler(object sender, DockPanelCancelEventArgs e);
 
 	public class DockPanelCancelEventArgs : CancelEventArgs
 	{
@@ -88,8 +86,6 @@ namespace DevExpress.XtraBars.Docking
 
 		public event DockPanelEventHandler RegisterDockPanel;
 
-		public event DockPanelCancelEventHandler ClosingPanel;
-
 		/// <summary>Adds a panel with an empty ControlContainer, docked to the form.</summary>
 		public DockPanel AddPanel(DockingStyle dock)
 		{
@@ -116,20 +112,8 @@ namespace DevExpress.XtraBars.Docking
 			return form != null && s_managers.TryGetValue(form, out manager) ? manager : null;
 		}
 
-		internal void ClosePanel(DockPanel panel)
-		{
-			DockPanelCancelEventArgs e = new DockPanelCancelEventArgs(panel);
-			ClosingPanel?.Invoke(this, e);
-			if (e.Cancel)
-				return;
-			m_panels.Remove(panel);
-			RootPanels.Remove(panel);
-			panel.Dispose();
-		}
-
 		void Register(DockPanel panel)
 		{
-			panel.Manager = this;
 			m_panels.Add(panel);
 			RegisterDockPanel?.Invoke(this, new DockPanelEventArgs(panel));
 		}
@@ -143,21 +127,17 @@ namespace DevExpress.XtraBars.Docking
 		}
 	}
 
-	/// <summary>A docked panel with a caption (Text) and a close box; its inner edge can be dragged to resize it.</summary>
+	/// <summary>A docked panel with a caption (Text).</summary>
 	public class DockPanel : Panel
 	{
 		const int CaptionHeight = 20;
-		const int Edge = 6;
 		DockingStyle m_dock;
-		bool m_resizing;
 
 		public DockPanel()
 		{
 			SetStyle(ControlStyles.ResizeRedraw, true);
 			Padding = new Padding(2, CaptionHeight + 2, 2, 2);
 		}
-
-		internal DockManager Manager { get; set; }
 
 		public Guid ID { get; set; }
 
@@ -170,79 +150,21 @@ namespace DevExpress.XtraBars.Docking
 			{
 				m_dock = value;
 				base.Dock = (DockStyle)value;
-				Padding = new Padding(value == DockingStyle.Right ? Edge : 2, CaptionHeight + 2 + (value == DockingStyle.Bottom ? Edge : 0),
-					value == DockingStyle.Left ? Edge : 2, value == DockingStyle.Top ? Edge : 2);
 			}
-		}
-
-		Rectangle CloseBox
-		{
-			get { return new Rectangle(Width - CaptionHeight, 0, CaptionHeight, CaptionHeight); }
-		}
-
-		bool OnEdge(Point p)
-		{
-			switch (m_dock)
-			{
-				case DockingStyle.Left: return p.X >= Width - Edge;
-				case DockingStyle.Right: return p.X < Edge;
-				case DockingStyle.Top: return p.Y >= Height - Edge;
-				case DockingStyle.Bottom: return p.Y < Edge;
-			}
-			return false;
 		}
 
 		protected override void OnPaint(PaintEventArgs e)
 		{
 			base.OnPaint(e);
 			e.Graphics.FillRectangle(SystemBrushes.ActiveCaption, 0, 0, Width, CaptionHeight);
-			TextRenderer.DrawText(e.Graphics, Text, Font, new Rectangle(4, 0, Width - CaptionHeight - 4, CaptionHeight), SystemColors.ActiveCaptionText,
+			TextRenderer.DrawText(e.Graphics, Text, Font, new Rectangle(4, 0, Width - 4, CaptionHeight), SystemColors.ActiveCaptionText,
 				TextFormatFlags.VerticalCenter | TextFormatFlags.EndEllipsis);
-			TextRenderer.DrawText(e.Graphics, "×", Font, CloseBox, SystemColors.ActiveCaptionText,
-				TextFormatFlags.VerticalCenter | TextFormatFlags.HorizontalCenter);
 		}
 
 		protected override void OnTextChanged(EventArgs e)
 		{
 			base.OnTextChanged(e);
 			Invalidate();
-		}
-
-		protected override void OnMouseClick(MouseEventArgs e)
-		{
-			base.OnMouseClick(e);
-			if (CloseBox.Contains(e.Location))
-				Manager?.ClosePanel(this);
-		}
-
-		protected override void OnMouseDown(MouseEventArgs e)
-		{
-			base.OnMouseDown(e);
-			m_resizing = OnEdge(e.Location);
-		}
-
-		protected override void OnMouseMove(MouseEventArgs e)
-		{
-			base.OnMouseMove(e);
-			if (!m_resizing)
-			{
-				bool horizontal = m_dock == DockingStyle.Left || m_dock == DockingStyle.Right;
-				Cursor = OnEdge(e.Location) ? (horizontal ? Cursors.VSplit : Cursors.HSplit) : Cursors.Default;
-				return;
-			}
-			switch (m_dock)
-			{
-				case DockingStyle.Left: Width = Math.Max(CaptionHeight, e.X); break;
-				case DockingStyle.Right: Width = Math.Max(CaptionHeight, Width - e.X); break;
-				case DockingStyle.Top: Height = Math.Max(CaptionHeight, e.Y); break;
-				case DockingStyle.Bottom: Height = Math.Max(CaptionHeight, Height - e.Y); break;
-			}
-		}
-
-		protected override void OnMouseUp(MouseEventArgs e)
-		{
-			base.OnMouseUp(e);
-			m_resizing = false;
 		}
 	}
 

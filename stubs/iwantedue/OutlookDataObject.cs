@@ -1,17 +1,16 @@
 // Stand-in for the iwantedue OutlookDataObject (Outlook drag and drop): reads the dropped
-// names (FileGroupDescriptor[W]) and contents (FileContents) of a WinForms or WPF data object.
+// file names (FileGroupDescriptor[W]) of a WinForms or WPF data object.
 using System;
 using System.IO;
-using System.Runtime.InteropServices;
 using System.Text;
 using ComTypes = System.Runtime.InteropServices.ComTypes;
 
 namespace iwantedue.Windows.Forms
 {
     /// <summary>
-    /// Wraps a WinForms data object; the virtual-file formats are read from its COM side.
+    /// Wraps a WinForms data object.
     /// </summary>
-    public class OutlookDataObject : System.Windows.Forms.IDataObject
+    public class OutlookDataObject
     {
         private readonly System.Windows.Forms.IDataObject m_underlyingDataObject;
 
@@ -27,31 +26,18 @@ namespace iwantedue.Windows.Forms
         }
 
         /// <summary>
-        /// string[] for "FileGroupDescriptor"/"FileGroupDescriptorW", MemoryStream[] for
-        /// "FileContents", otherwise the wrapped object's data.
+        /// string[] for "FileGroupDescriptor"/"FileGroupDescriptorW", otherwise the wrapped object's data.
         /// </summary>
         public object GetData(string format)
         {
-            return VirtualFiles.GetData(format, m_underlyingDataObject.GetData, comUnderlyingDataObject);
+            return VirtualFiles.GetData(format, m_underlyingDataObject.GetData);
         }
-
-        public object GetData(string format, bool autoConvert) { return m_underlyingDataObject.GetData(format, autoConvert); }
-        public object GetData(Type format) { return m_underlyingDataObject.GetData(format); }
-        public bool GetDataPresent(string format) { return m_underlyingDataObject.GetDataPresent(format); }
-        public bool GetDataPresent(string format, bool autoConvert) { return m_underlyingDataObject.GetDataPresent(format, autoConvert); }
-        public bool GetDataPresent(Type format) { return m_underlyingDataObject.GetDataPresent(format); }
-        public string[] GetFormats() { return m_underlyingDataObject.GetFormats(); }
-        public string[] GetFormats(bool autoConvert) { return m_underlyingDataObject.GetFormats(autoConvert); }
-        public void SetData(object data) { m_underlyingDataObject.SetData(data); }
-        public void SetData(string format, object data) { m_underlyingDataObject.SetData(format, data); }
-        public void SetData(string format, bool autoConvert, object data) { m_underlyingDataObject.SetData(format, autoConvert, data); }
-        public void SetData(Type format, object data) { m_underlyingDataObject.SetData(format, data); }
     }
 
     /// <summary>
     /// The WPF counterpart of OutlookDataObject.
     /// </summary>
-    public class OutlookDataObjectWPF : System.Windows.IDataObject
+    public class OutlookDataObjectWPF
     {
         private readonly System.Windows.IDataObject m_underlyingDataObject;
 
@@ -65,44 +51,19 @@ namespace iwantedue.Windows.Forms
 
         public object GetData(string format)
         {
-            return VirtualFiles.GetData(format, m_underlyingDataObject.GetData, comUnderlyingDataObject);
+            return VirtualFiles.GetData(format, m_underlyingDataObject.GetData);
         }
-
-        public object GetData(string format, bool autoConvert) { return m_underlyingDataObject.GetData(format, autoConvert); }
-        public object GetData(Type format) { return m_underlyingDataObject.GetData(format); }
-        public bool GetDataPresent(string format) { return m_underlyingDataObject.GetDataPresent(format); }
-        public bool GetDataPresent(string format, bool autoConvert) { return m_underlyingDataObject.GetDataPresent(format, autoConvert); }
-        public bool GetDataPresent(Type format) { return m_underlyingDataObject.GetDataPresent(format); }
-        public string[] GetFormats() { return m_underlyingDataObject.GetFormats(); }
-        public string[] GetFormats(bool autoConvert) { return m_underlyingDataObject.GetFormats(autoConvert); }
-        public void SetData(object data) { m_underlyingDataObject.SetData(data); }
-        public void SetData(string format, object data) { m_underlyingDataObject.SetData(format, data); }
-        public void SetData(string format, object data, bool autoConvert) { m_underlyingDataObject.SetData(format, data, autoConvert); }
-        public void SetData(Type format, object data) { m_underlyingDataObject.SetData(format, data); }
     }
 
     internal static class VirtualFiles
     {
         /// <summary>
-        /// string[] for "FileGroupDescriptor"/"FileGroupDescriptorW", MemoryStream[] for
-        /// "FileContents" (one per descriptor entry), otherwise getData's answer.
+        /// string[] for "FileGroupDescriptor"/"FileGroupDescriptorW", otherwise getData's answer.
         /// </summary>
-        internal static object GetData(string format, Func<string, object> getData, ComTypes.IDataObject comDataObject)
+        internal static object GetData(string format, Func<string, object> getData)
         {
-            switch (format)
-            {
-                case "FileGroupDescriptor":
-                case "FileGroupDescriptorW":
-                    return ReadNames((MemoryStream)getData(format), format.EndsWith("W"));
-                case "FileContents":
-                    string[] names = ReadNames((MemoryStream)getData("FileGroupDescriptorW"), true) ?? ReadNames((MemoryStream)getData("FileGroupDescriptor"), false);
-                    var streams = new MemoryStream[names.Length];
-                    for (int i = 0; i < names.Length; i++)
-                    {
-                        streams[i] = ReadContents(comDataObject, i);
-                    }
-                    return streams;
-            }
+            if (format == "FileGroupDescriptor" || format == "FileGroupDescriptorW")
+                return ReadNames((MemoryStream)getData(format), format.EndsWith("W"));
             return getData(format);
         }
 
@@ -127,68 +88,5 @@ namespace iwantedue.Windows.Forms
             }
             return names;
         }
-
-        private static MemoryStream ReadContents(ComTypes.IDataObject comDataObject, int index)
-        {
-            var formatetc = new ComTypes.FORMATETC
-            {
-                cfFormat = (short)System.Windows.Forms.DataFormats.GetFormat("FileContents").Id,
-                dwAspect = ComTypes.DVASPECT.DVASPECT_CONTENT,
-                lindex = index,
-                tymed = ComTypes.TYMED.TYMED_ISTREAM | ComTypes.TYMED.TYMED_HGLOBAL
-            };
-            comDataObject.GetData(ref formatetc, out ComTypes.STGMEDIUM medium);
-            var result = new MemoryStream();
-            try
-            {
-                if (medium.tymed == ComTypes.TYMED.TYMED_ISTREAM)
-                {
-                    var stream = (ComTypes.IStream)Marshal.GetObjectForIUnknown(medium.unionmember);
-                    byte[] buffer = new byte[4096];
-                    IntPtr count = Marshal.AllocHGlobal(4);
-                    try
-                    {
-                        int read;
-                        do
-                        {
-                            stream.Read(buffer, buffer.Length, count);
-                            read = Marshal.ReadInt32(count);
-                            result.Write(buffer, 0, read);
-                        }
-                        while (read > 0);
-                    }
-                    finally
-                    {
-                        Marshal.FreeHGlobal(count);
-                        Marshal.ReleaseComObject(stream);
-                    }
-                }
-                else
-                {
-                    byte[] data = new byte[(int)GlobalSize(medium.unionmember)];
-                    Marshal.Copy(GlobalLock(medium.unionmember), data, 0, data.Length);
-                    GlobalUnlock(medium.unionmember);
-                    result.Write(data, 0, data.Length);
-                }
-            }
-            finally
-            {
-                ReleaseStgMedium(ref medium);
-            }
-            result.Position = 0;
-            return result;
-        }
-
-        [DllImport("kernel32.dll")]
-        private static extern IntPtr GlobalLock(IntPtr hMem);
-
-        [DllImport("kernel32.dll")]
-        private static extern bool GlobalUnlock(IntPtr hMem);
-
-        [DllImport("kernel32.dll")]
-        private static extern UIntPtr GlobalSize(IntPtr hMem);
-
-        [DllImport("ole32.dll")]
-        private static extern void ReleaseStgMedium(ref ComTypes.STGMEDIUM pmedium);
     }
 }

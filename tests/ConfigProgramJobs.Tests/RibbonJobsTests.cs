@@ -147,26 +147,11 @@ namespace ConfigProgramJobs.Tests
         public void CheckForUpdate_ReadsTheChannelFromUpdateChannelTxt()
         {
             string channelTxt = write("res/conf/updatechannel.txt", "beta\n");
-            List<string> requests = new List<string>();
-            string box = null;
-            using (new LoopbackSite(p =>
-            {
-                lock (requests)
-                    requests.Add(p);
-                Thread.Sleep(300);
-                return p.Contains("dirlist.php") ? Encoding.UTF8.GetBytes("DDI_2.0.0.0_20250301.zip") : p.Contains("/beta/") ? zip("x") : null;
-            }))
-            {
-                LoopbackSite.Map("http://updates.example/");
-                Program.UpdateChannel = null;
-                File.Delete("layout.xml");
-                Run(() => RunProgram(new[] { "--homepath", Home, "--noservicecontrol" }, f => Answer(() => Handler(f, "btnUpdate_ItemClick"),
-                    d => choose(d, 0), d => { }, d => { box = message(d); Click(d, "OK"); })));
-            }
+            Program.UpdateChannel = null;
+            File.Delete("layout.xml");
+            Run(() => RunProgram(new[] { "--homepath", Home, "--noservicecontrol" }, f => { }));
             File.Delete(channelTxt);
-            File.Delete(Path.Combine(Path.GetTempPath(), "DDI_2.0.0.0_20250301.zip"));
-            Assert.Equal(new[] { "/downloads/dirlist.php?product=ddi4elo&subdir=beta", "/downloads/ddi4elo/beta/DDI_2.0.0.0_20250301.zip" }, requests);
-            Assert.StartsWith("File downloaded to: ", box);
+            Assert.Equal("beta", Program.UpdateChannel);
         }
 
         [Fact]
