@@ -2,7 +2,6 @@ using System;
 using System.Collections;
 using System.Collections.Generic;
 using System.Data;
-using System.Data.Common;
 using System.Linq;
 using System.Text.RegularExpressions;
 using Belveza.Ftp4Elo.Configuration;
@@ -102,27 +101,11 @@ namespace Belveza.Ftp4Elo.ClientAPI
             if (!String.IsNullOrEmpty(source.Password))
                 ds.Password = source.Password;
 
-            using (DbConnection con = ds.CreateConnection())
-            {
-                con.Open();
-                DbCommand cmd = con.CreateCommand();
-                cmd.CommandText = m_placeholder.Replace(set.Statement, m =>
-                {
-                    DbParameter p = cmd.CreateParameter();
-                    p.ParameterName = "p" + cmd.Parameters.Count;
-                    p.Value = values[m.Value];
-                    cmd.Parameters.Add(p);
-                    return "@" + p.ParameterName;
-                });
-                DataTable table = new DataTable(set.TableName ?? set.Name);
-                using (DbDataReader reader = cmd.ExecuteReader())
-                {
-                    table.Load(reader);
-                }
-                DataServiceResult result = new DataServiceResult();
-                result.DataSet.Tables.Add(table);
-                return result;
-            }
+            DataTable table = ds.Query(set.Statement, m_placeholder, m => values[m.Value]);
+            table.TableName = set.TableName ?? set.Name;
+            DataServiceResult result = new DataServiceResult();
+            result.DataSet.Tables.Add(table);
+            return result;
         }
     }
 

@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using System.Data;
-using System.Data.Common;
 using System.Drawing;
 using System.IO;
 using System.Linq;
@@ -176,30 +175,16 @@ namespace Belveza.Parsers.Expressions.UI
 			try
 			{
 				Dictionary<string, string> values = ReadPropertyBag();
-				using (DbConnection connection = dataSource.CreateConnection())
-				using (DbCommand command = connection.CreateCommand())
+				DataTable result = dataSource.Query(sql, new Regex(@"\{([\w.]+)\}"), m =>
 				{
-					command.CommandText = Regex.Replace(sql, @"\{([\w.]+)\}", m =>
-					{
-						string value;
-						if (!values.TryGetValue(m.Groups[1].Value, out value))
-							return m.Value;
-						DbParameter parameter = command.CreateParameter();
-						parameter.ParameterName = "@p" + command.Parameters.Count;
-						parameter.Value = value;
-						command.Parameters.Add(parameter);
-						return parameter.ParameterName;
-					});
-					connection.Open();
-					DataTable result = new DataTable();
-					using (DbDataReader reader = command.ExecuteReader())
-						result.Load(reader);
-					// Columns the reader marks read-only (e.g. of views) leave the grid blank under Mono.
-					foreach (DataColumn column in result.Columns)
-						column.ReadOnly = false;
-					m_grid.DataSource = result;
-					m_status.Text = result.Rows.Count + " rows";
-				}
+					string value;
+					return values.TryGetValue(m.Groups[1].Value, out value) ? value : null;
+				});
+				// Columns the reader marks read-only (e.g. of views) leave the grid blank under Mono.
+				foreach (DataColumn column in result.Columns)
+					column.ReadOnly = false;
+				m_grid.DataSource = result;
+				m_status.Text = result.Rows.Count + " rows";
 			}
 			catch (Exception ex)
 			{

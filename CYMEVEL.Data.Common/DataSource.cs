@@ -1,7 +1,9 @@
 using System;
 using System.Collections.Generic;
+using System.Data;
 using System.Data.Common;
 using System.Data.SqlClient;
+using System.Text.RegularExpressions;
 
 namespace CYMEVEL.Data.Common
 {
@@ -53,6 +55,34 @@ namespace CYMEVEL.Data.Common
                     return new SqlConnection(sb.ConnectionString);
                 default:
                     throw new NotSupportedException("No database provider for " + Kind);
+            }
+        }
+
+        /// <summary>
+        /// Runs the SQL; each placeholder match that valueOf gives a value for is bound as a parameter,
+        /// the others stay as written.
+        /// </summary>
+        public DataTable Query(string sql, Regex placeholder, Func<Match, object> valueOf)
+        {
+            using (DbConnection connection = CreateConnection())
+            using (DbCommand command = connection.CreateCommand())
+            {
+                command.CommandText = placeholder.Replace(sql, m =>
+                {
+                    object value = valueOf(m);
+                    if (value == null)
+                        return m.Value;
+                    DbParameter parameter = command.CreateParameter();
+                    parameter.ParameterName = "@p" + command.Parameters.Count;
+                    parameter.Value = value;
+                    command.Parameters.Add(parameter);
+                    return parameter.ParameterName;
+                });
+                connection.Open();
+                DataTable result = new DataTable();
+                using (DbDataReader reader = command.ExecuteReader())
+                    result.Load(reader);
+                return result;
             }
         }
 
