@@ -46,6 +46,7 @@ namespace Belveza.Forms
 				list.DoubleClick += (s, e) => { if (list.SelectedIndex >= 0) form.DialogResult = DialogResult.OK; };
 				form.Controls.Add(list);
 				list.BringToFront();
+				form.ActiveControl = list;
 				return form.ShowDialog() == DialogResult.OK ? list.SelectedIndex : -1;
 			}
 		}
@@ -60,6 +61,7 @@ namespace Belveza.Forms
 				TextBox text = new TextBox { Dock = DockStyle.Top, Text = value ?? "", UseSystemPasswordChar = masked };
 				form.Controls.Add(text);
 				form.Controls.Add(new Label { Dock = DockStyle.Top, Text = prompt, Height = 24 });
+				form.ActiveControl = text;
 				if (form.ShowDialog() != DialogResult.OK)
 					return false;
 				value = text.Text;

@@ -31,13 +31,14 @@ namespace Belveza.Forms
 		}
 
 		/// <summary>
-		/// Puts the options control below the prompt, filling the rest of the dialog.
+		/// Puts the options control below the prompt, filling the rest of the dialog; it has the focus when the dialog opens.
 		/// </summary>
 		protected void AddOptionsControl(Control control)
 		{
 			control.Dock = DockStyle.Fill;
 			Controls.Add(control);
 			control.BringToFront();
+			ActiveControl = control;
 		}
 
 		/// <summary>

@@ -75,6 +75,9 @@ namespace CYMEVEL.Data.Common
                     DbParameter parameter = command.CreateParameter();
                     parameter.ParameterName = "@p" + command.Parameters.Count;
                     parameter.Value = value;
+                    // Sent untyped, PostgreSQL takes the parameter's type from where it is used (as MariaDB and SQL Server convert).
+                    if (value is string && parameter is Npgsql.NpgsqlParameter npgsqlParameter)
+                        npgsqlParameter.NpgsqlDbType = NpgsqlTypes.NpgsqlDbType.Unknown;
                     command.Parameters.Add(parameter);
                     return parameter.ParameterName;
                 });

@@ -978,6 +978,7 @@ namespace FTP4ELOConfig
 									serverConfig.ImportDirectories.Add(importDefinition);
 									serverConfig.SetDirty();
 								}
+								m_ftp4EloDashboard.ControlImportDirs?.ReloadObjects();
 							}
 						}
 					}

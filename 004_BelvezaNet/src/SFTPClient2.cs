@@ -118,7 +118,8 @@ namespace Belveza.Net
                 {
                     wh.WaitOne();
                 }
-                m_innerClient.RenameFile(uploadRemoteFileName, remoteFileName);
+                if (useTempExtension)
+                    m_innerClient.RenameFile(uploadRemoteFileName, remoteFileName);
 
             }
         }

@@ -35,10 +35,10 @@ namespace Belveza.Net.RemoteFileSystem
 					if (!String.IsNullOrEmpty(l_userInfo))
 					{
 						// remove userinfo from URI
-						value = value.Replace(l_userInfoUnescaped + "@", "");
+						value = value.Replace(l_userInfo + "@", "");
 
 						// Get username/password
-						string[] l_parts = l_userInfo.Split(new char[] { ':' }, 2);
+						string[] l_parts = l_userInfoUnescaped.Split(new char[] { ':' }, 2);
 
 						this.UserName = l_parts[0];
 						this.Password = l_parts.Length > 1 ? l_parts[1] : String.Empty;

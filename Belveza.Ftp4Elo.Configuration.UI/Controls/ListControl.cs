@@ -64,7 +64,7 @@ namespace Belveza.Ftp4Elo.Configuration.UI.Controls
 			return m_grid.SelectedRows.Cast<DataGridViewRow>().OrderBy(r => r.Index).Select(r => r.DataBoundItem).ToList();
 		}
 
-		internal void ReloadObjects()
+		public void ReloadObjects()
 		{
 			m_binding.ResetBindings(false);
 		}

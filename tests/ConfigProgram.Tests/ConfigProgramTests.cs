@@ -203,6 +203,7 @@ namespace ConfigProgram.Tests
                         d =>
                         {
                             CheckedListBox list = Find<CheckedListBox>(d).Single();
+                            Assert.Same(list, d.ActiveControl);
                             string[] items = list.Items.Cast<string>().ToArray();
                             int scans = Array.IndexOf(items, "Scans (will be overwritten)");
                             Assert.False(list.GetItemChecked(scans));
@@ -214,6 +215,27 @@ namespace ConfigProgram.Tests
                 }
             });
             Assert.Equal(new[] { "Mail:/new/mail", "Scans:/new/scans" }, Program.ServerConfig.ImportDirectories.Select(i => i.Alias + ":" + i.Path).OrderBy(s => s));
+        }
+
+        [Fact]
+        public void ImportImportJobs_TheOpenListShowsTheImportedJob()
+        {
+            WriteConfig("Scans");
+            string export = Path.Combine(Home, "export");
+            if (Directory.Exists(export))
+                Directory.Delete(export, true);
+            Directory.CreateDirectory(export);
+            new ImportDir { Alias = "Mail" }.Save(Path.Combine(export, "mail.xml"));
+            Run(() =>
+            {
+                using (FormMain f = Open())
+                {
+                    DataGridView grid = Find<DataGridView>(Select(f, Node(f, "Import jobs"))).Single();
+                    Program.ServerConfig.SetDirty(); // an earlier change: the import leaves the dirty flag as it is
+                    Answer(() => Handler(f, "miImportImportJob_ItemClick"), d => Click(d, "OK"), d => Click(d, "OK"));
+                    Assert.Equal(new[] { "Scans", "Mail" }, grid.Rows.Cast<DataGridViewRow>().Select(r => ((ImportDir)r.DataBoundItem).Alias));
+                }
+            });
         }
 
         [Fact]
@@ -251,7 +273,7 @@ namespace ConfigProgram.Tests
                 using (FormMain f = Open())
                 {
                     Answer(() => Handler(f, "btnEncodePassword_ItemClick"),
-                        d => { Find<TextBox>(d).Single().Text = "secret"; Click(d, "OK"); },
+                        d => { Assert.Same(Find<TextBox>(d).Single(), d.ActiveControl); Find<TextBox>(d).Single().Text = "secret"; Click(d, "OK"); },
                         d => Click(d, "OK"));
                     clip = Clipboard.GetText();
                 }
@@ -289,6 +311,7 @@ namespace ConfigProgram.Tests
                 d =>
                 {
                     ListBox list = Find<ListBox>(d).Single();
+                    Assert.Same(list, d.ActiveControl);
                     list.SelectedIndex = list.Items.IndexOf("b");
                     Click(d, "OK");
                 }));

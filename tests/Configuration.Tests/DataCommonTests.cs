@@ -1,5 +1,8 @@
 using System;
-using System.Data.Common;
+using System.Collections.Generic;
+using System.Data;
+using System.Linq;
+using System.Text.RegularExpressions;
 using CYMEVEL.Data.Common;
 using Xunit;
 
@@ -28,23 +31,15 @@ namespace Configuration.Tests
         }
 
         [Fact]
-        public void PostgreSqlDataSourceRunsAQuery()
+        public void PostgreSqlQueryBindsPlaceholdersTypedByTheirUse()
         {
             // The PostgreSQL server .ci/run starts on loopback (role and database "ddi").
             DataSource ds = new JdbcConnectionString("jdbc:postgresql://127.0.0.1:5432/ddi").ToDataSource();
             ds.UserName = "ddi";
             ds.Password = "ddi";
-            using (DbConnection con = ds.CreateConnection())
-            {
-                con.Open();
-                DbCommand cmd = con.CreateCommand();
-                cmd.CommandText = "SELECT @a || 'b'";
-                DbParameter p = cmd.CreateParameter();
-                p.ParameterName = "a";
-                p.Value = "a";
-                cmd.Parameters.Add(p);
-                Assert.Equal("ab", cmd.ExecuteScalar());
-            }
+            DataTable result = ds.Query("SELECT s || {b} FROM (VALUES (42, 'a')) AS v(no, s) WHERE no = {no} AND s = {s}", new Regex(@"\{(\w+)\}"),
+                m => new Dictionary<string, object> { ["b"] = "b", ["no"] = "42", ["s"] = "a" }[m.Groups[1].Value]);
+            Assert.Equal("ab", result.Rows.Cast<DataRow>().Single()[0]);
         }
     }
 }

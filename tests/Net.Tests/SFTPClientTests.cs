@@ -72,7 +72,7 @@ namespace Net.Tests
 		}
 
 		[Fact]
-		public void SFTPClient2_UploadsWithTempNameAndReplaces()
+		public void SFTPClient2_UploadsWithOrWithoutTempNameAndReplaces()
 		{
 			Directory.CreateDirectory(m_remoteDir);
 			Directory.CreateDirectory(Path.Combine(m_remoteDir, "sub"));
@@ -89,7 +89,7 @@ namespace Net.Tests
 				Assert.False(client.Exists(local + ".tmp"));
 				Assert.Equal("second", File.ReadAllText(Path.Combine(m_remoteDir, "c.txt")));
 
-				client.UploadFile(local, m_remoteDir + "/sub");
+				client.UploadFile(local, m_remoteDir + "/sub", false);
 				Assert.True(client.Exists(local, m_remoteDir + "/sub"));
 
 				var output = new StringWriter();

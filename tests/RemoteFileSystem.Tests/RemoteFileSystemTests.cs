@@ -12,7 +12,7 @@ namespace RemoteFileSystem.Tests
 		/// <summary>
 		/// A file service over an in-memory tree (path -> size, null for a directory): GET lists a
 		/// directory as "name|type|size|lastmodified", POST ?action=delete/move/copy/size acts on a
-		/// file. Every request must carry the Basic credentials user:secret.
+		/// file. Every request must carry the Basic credentials m_login.
 		/// </summary>
 		private readonly Dictionary<string, long?> m_tree = new Dictionary<string, long?>
 		{
@@ -22,12 +22,13 @@ namespace RemoteFileSystem.Tests
 			["root/a.txt.20240102030405_500.partial"] = 123,
 		};
 		private readonly List<string> m_requests = new List<string>();
+		private string m_login = "user:secret";
 
 		private string Service(HttpListenerContext context)
 		{
 			var request = context.Request;
 			m_requests.Add(request.HttpMethod + " " + request.Url.PathAndQuery);
-			if (LoopbackHttpServer.BasicCredentials(request) != "user:secret")
+			if (LoopbackHttpServer.BasicCredentials(request) != m_login)
 			{
 				context.Response.StatusCode = 401;
 				return "";
@@ -85,6 +86,19 @@ namespace RemoteFileSystem.Tests
 				Assert.Equal("user", file.UserName);
 				var dir = Assert.IsType<RemoteDirectory>(children[2]);
 				Assert.Equal("root/docs/b.pdf", Assert.Single(dir.GetChildren()).Path);
+			}
+		}
+
+		[Fact]
+		public void EscapedLoginInTheUrlIsSentUnescapedAndRemoved()
+		{
+			m_login = "anna:p@ss\u00fc";
+			using (var server = new LoopbackHttpServer(Service))
+			{
+				var dir = new RemoteDirectory { RemoteURL = server.Url.Replace("http://", "http://anna:p%40ss%C3%BC@"), Path = "root" };
+
+				Assert.Equal(server.Url, dir.RemoteURL);
+				Assert.Equal(3, dir.GetChildren().Length);
 			}
 		}
 
