@@ -54,7 +54,7 @@ namespace KeywordingControl.Tests
             DataServiceSettings settings = m_rule.DataServiceSettings;
             settings.UseDataServiceKeywording = true;
             settings.ParameterSets.Add(new DataServiceParameterSet { Name = "ByNumber", TableName = "Customers",
-                Statement = $"select name, city, date, amount from {m_table} where number = cast({{Invoice.Number}} as int) order by name" });
+                Statement = $"select name, city, date, amount from {m_table} where number = {{Invoice.Number}} order by name" });
             settings.ViewDefinitions.Add(new ViewDefinition { TableName = "Customers", Caption = "Customers" });
             int pick = -1;
             List<Form> dialogs = new List<Form>();
@@ -110,7 +110,7 @@ namespace KeywordingControl.Tests
         public void FirstCompleteParameterSetIsQueriedWithItsValuesAsParameters()
         {
             List<DataServiceParameterSet> sets = m_rule.DataServiceSettings.ParameterSets;
-            sets.Add(new DataServiceParameterSet { Name = "ByNumberCity", Statement = $"select * from {m_table} where number = cast({{Invoice.Number}} as int) and city = {{Invoice.City}}" });
+            sets.Add(new DataServiceParameterSet { Name = "ByNumberCity", Statement = $"select * from {m_table} where number = {{Invoice.Number}} and city = {{Invoice.City}}" });
             sets.Add(new DataServiceParameterSet { Name = "ByName", Statement = $"select {{Invoice.Name}} as name, count(*) as n from {m_table} where name = {{Invoice.Name}}" });
             DataServiceClient client = new DataServiceClient(m_rule, null, m_config);
 
