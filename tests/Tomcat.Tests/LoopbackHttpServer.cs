@@ -14,14 +14,13 @@ namespace Tomcat.Tests
 		private readonly HttpListener m_listener = new HttpListener();
 		private readonly Thread m_thread;
 
-		public LoopbackHttpServer(Func<HttpListenerContext, byte[]> handler, AuthenticationSchemes auth = AuthenticationSchemes.Anonymous)
+		public LoopbackHttpServer(Func<HttpListenerContext, byte[]> handler)
 		{
 			var probe = new TcpListener(IPAddress.Loopback, 0);
 			probe.Start();
 			BaseUrl = "http://127.0.0.1:" + ((IPEndPoint)probe.LocalEndpoint).Port + "/";
 			probe.Stop();
 			m_listener.Prefixes.Add(BaseUrl);
-			m_listener.AuthenticationSchemes = auth;
 			m_listener.Start();
 			m_thread = new Thread(() =>
 			{

@@ -9,8 +9,8 @@ namespace Tomcat.Tests
 	{
 		private readonly LoopbackHttpServer m_http = new LoopbackHttpServer(ctx =>
 		{
-			var id = (HttpListenerBasicIdentity)ctx.User.Identity;
-			if (id.Name != "script" || id.Password != "pw:1")
+			// The challenge is answered here, not by the listener's Basic scheme: with that scheme a run once timed out on Mono.
+			if (ctx.Request.Headers["Authorization"] != "Basic " + System.Convert.ToBase64String(LoopbackHttpServer.Text("script:pw:1")))
 			{
 				ctx.Response.StatusCode = 401;
 				ctx.Response.AddHeader("WWW-Authenticate", "Basic realm=\"Tomcat Manager Application\"");
@@ -25,7 +25,7 @@ namespace Tomcat.Tests
 			}
 			ctx.Response.StatusCode = 404;
 			return null;
-		}, AuthenticationSchemes.Basic);
+		});
 
 		public void Dispose()
 		{
