@@ -15,13 +15,12 @@ namespace Belveza.Net.RemoteFileSystem
 
 		public void MoveTo(string remotePath)
 		{
-			// The target path goes into the query string unescaped.
-			this.ExecuteQuery(this.Path + "?action=move&newfile=" + remotePath, "POST", null, null);
+			this.ExecuteQuery(this.Path + "?action=move&newfile=" + Uri.EscapeDataString(remotePath), "POST", null, null);
 		}
 
 		public void CopyTo(string remotePath)
 		{
-			this.ExecuteQuery(this.Path + "?action=copy&newfile=" + remotePath, "POST", null, null);
+			this.ExecuteQuery(this.Path + "?action=copy&newfile=" + Uri.EscapeDataString(remotePath), "POST", null, null);
 		}
 
 		public long GetUploadedBytes()

@@ -468,9 +468,9 @@ namespace Belveza.Runtime.InteropServices.MAPI
 
         public FILETIME ft
         {
-            // A FILETIME is read as two 32-bit halves: the low part from offset 8 and the high
-            // part from offset 12.
-            get { return new FILETIME { DateTimeHigh = (uint)ptr2.ToInt32(), DateTimeLow = (uint)ptr.ToInt32() }; }
+            // A FILETIME is the 64-bit value at offset 8: the low part at offset 8 and the high
+            // part at offset 12, whatever the pointer size.
+            get { return new FILETIME { DateTimeHigh = (uint)(li >> 32), DateTimeLow = (uint)li }; }
         }
 
         public object AsObject

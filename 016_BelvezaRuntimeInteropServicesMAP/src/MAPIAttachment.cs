@@ -152,6 +152,7 @@ namespace Belveza.Runtime.InteropServices.MAPI
 					IntPtr.Zero,
 					ref iid,
 					out storage);
+				Marshal.ThrowExceptionForHR(hresult);
 
 				// Copy attachment storage in to destination storage.
 				((IStorage)m_attachmentData).CopyTo(

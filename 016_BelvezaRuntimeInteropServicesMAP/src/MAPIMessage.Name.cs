@@ -33,7 +33,7 @@ namespace Belveza.Runtime.InteropServices.MAPI
     {
         public static string GetSenderEmailAddress(this MAPIMessage mm)
         {
-            var addr = mm.From.Split(' ');
+            var addr = mm.From?.Split(' ');
             var si = mm.GetSenderInfo();
             return si.EmailAddress;
         }
@@ -43,7 +43,7 @@ namespace Belveza.Runtime.InteropServices.MAPI
             // The first address-like text in From wins. Otherwise the sender name is used if it
             // contains "@", then the sender address, and the result stays null if neither has one.
             Regex rg = new Regex(@"[\w-\.]+@([\w-]+\.)+[\w-]{2,4}");
-            Match m = rg.Match(mm.From);
+            Match m = rg.Match(mm.From ?? string.Empty);
             string result = null;
             if (m.Success)
             {

@@ -273,6 +273,7 @@ namespace Belveza.Runtime.InteropServices.MAPI
         //HRESULT QueryColumns(ULONG ulFlags, LPSPropTagArray FAR * lpPropTagArray) PURE;
         void QueryColumns();
         //HRESULT GetRowCount(ULONG ulFlags, ULONG FAR * lpulCount) PURE;
+        [PreserveSig]
         int GetRowCount([In] uint ulFlags, out uint ulRowCount);
         //HRESULT SeekRow(LPBOOKMARK BkPosition, LONG lRowCount, LONG FAR * lplRowsSought) PURE;
         void SeekRow();
@@ -293,6 +294,7 @@ namespace Belveza.Runtime.InteropServices.MAPI
         //HRESULT QuerySortOrder(LPSSortOrderSet FAR * lppSortCriteria) PURE;
         void QuerySortOrder();
         //HRESULT QueryRows(LONG lRowCount, ULONG ulFlags, LPSRowSet FAR * lppRows) PURE;
+        [PreserveSig]
         int QueryRows(int lRowCount, int ulFlags, out nint rows);
         //HRESULT Abort() PURE;
         void Abort();

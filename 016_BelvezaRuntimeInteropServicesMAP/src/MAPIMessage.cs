@@ -772,12 +772,13 @@ namespace Belveza.Runtime.InteropServices.MAPI
         {
             string name = (@"__properties_version1.0");
             IStream iStreamMessage = null;
+            GCHandle ba = default(GCHandle);
             try
             {
                 stg.OpenStream(name, System.IntPtr.Zero, (int)(STGM.READWRITE | STGM.SHARE_EXCLUSIVE), 0, out iStreamMessage);
 
                 byte[] bytes = readIStreamToByteArray(iStreamMessage);
-                var ba = GCHandle.Alloc(bytes, GCHandleType.Pinned);
+                ba = GCHandle.Alloc(bytes, GCHandleType.Pinned);
 
                 // Unlike processPropStream, this loop runs to i < bytes.Length. A trailing partial
                 // entry would make getInteger read past the array and throw.
@@ -832,8 +833,8 @@ namespace Belveza.Runtime.InteropServices.MAPI
                          0,
                          out iStreamMessage);
 
-                // The handle is freed on the success path only. If an exception is thrown between
-                // Alloc and here, the pin is not released.
+                // Freed here once the patches are written; the finally block frees it if an
+                // exception comes first.
                 ba.Free();
 
                 iStreamMessage.Write(bytes, (uint)bytes.Length, out dw);
@@ -842,6 +843,8 @@ namespace Belveza.Runtime.InteropServices.MAPI
             }
             finally
             {
+                if (ba.IsAllocated)
+                    ba.Free();
                 if (iStreamMessage != null)
                 {
                     Marshal.ReleaseComObject(iStreamMessage); iStreamMessage = null;
@@ -1014,6 +1017,7 @@ namespace Belveza.Runtime.InteropServices.MAPI
                                 propValue = (Int32)Marshal.ReadInt32(pinnedBytes.AddrOfPinnedObject());
                             }
                             pinnedBytes.Free();
+                            Marshal.ReleaseComObject(iStreamMessage);
                         }
 
                         if (propValue is string)
@@ -1206,8 +1210,8 @@ namespace Belveza.Runtime.InteropServices.MAPI
 
             }
 
-            // Enumeration is done. Streams opened in the loop are not released here; released
-            // streams are handled through their owners or processPropStream.
+            // Enumeration is done. Value streams are released once read; the attachment data
+            // stream is handed to its attachment and the property stream to processPropStream.
             Marshal.ReleaseComObject(enumSTGTG);
         }
 
@@ -1440,9 +1444,10 @@ namespace Belveza.Runtime.InteropServices.MAPI
                 if (er != 0)
                     throw new Exception("Cannot open output stream file");
 
-                // The HRESULT of the conversion is discarded here, unlike the instance method, so
-                // a failed conversion can leave a partial output file without raising an error.
-                session.MAPIToMIMEStm(iMessage, iStreamMessage, 0);
+                er = session.MAPIToMIMEStm(iMessage, iStreamMessage, 0);
+
+                if (er != 0)
+                    throw new IOException("Error while conversion to EML: " + er.ToString("X"));
 
                 Marshal.ReleaseComObject(session);
 

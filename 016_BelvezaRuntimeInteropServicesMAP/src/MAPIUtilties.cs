@@ -53,6 +53,7 @@ namespace Belveza.Runtime.InteropServices.MAPI
                 XmlDocument xml = new XmlDocument();
 
                 var email = new Regex(@"(?<Name>(""|')([^\""'])+(""|'))(\s)?(?<Email>(<([^>])+>))?");
+                bool converted = false;
                 try
                 {
                     using (var msg = File.OpenRead(fileName))
@@ -99,6 +100,7 @@ namespace Belveza.Runtime.InteropServices.MAPI
                                     //attempt to convert via Automation
                                     MAPIMessage.ConvertToEML(fileName, emlOutPath);
                                     savedFileName = emlOutPath;
+                                    converted = true;
                                 }
                             }
 
@@ -112,9 +114,9 @@ namespace Belveza.Runtime.InteropServices.MAPI
                         }
 
                     }
-                    // Reached only when nothing above threw, and only after the using blocks have
-                    // closed the read handle, which would otherwise block the delete.
-                    if (deleteOriFiles)
+                    // Reached only when nothing above threw and an .eml was written, and only after
+                    // the using blocks have closed the read handle, which would otherwise block the delete.
+                    if (deleteOriFiles && converted)
                     {
                         File.Delete(fileName);
                     }
@@ -226,6 +228,7 @@ namespace Belveza.Runtime.InteropServices.MAPI
                                 byte[] inBuffer = File.ReadAllBytes(fileNames[i]);
                                 uint cbWritten = 0;
                                 iStream.Write(inBuffer, (uint)inBuffer.Length, out cbWritten);
+                                unrefs.Remove(iStream);
                                 Marshal.ReleaseComObject(iStream);
                                 if (ApplyFileInfo)
                                 {

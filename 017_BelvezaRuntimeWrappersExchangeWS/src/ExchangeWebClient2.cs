@@ -196,9 +196,9 @@ namespace Belveza.Runtime.Wrappers.ExchangeWS
                 }
 
                 // When processing reaches this line, the only errors in the certificate chain are 
-                // untrusted root errors for self-signed certificates. These certificates are valid
-                // for default Exchange server installations, so return true.
-                return true;
+                // untrusted root errors for self-signed certificates, as default Exchange server
+                // installations have. They are accepted only when IgnoreAutoDiscoverSSLError is set.
+                return IgnoreAutoDiscoverSSLError;
             }
             else
             {

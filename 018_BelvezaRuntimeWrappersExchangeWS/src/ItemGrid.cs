@@ -158,6 +158,9 @@ namespace Belveza.Runtime.Wrappers.ExchangeWS.UI
             catch (Exception x)
             {
                 x.ToString();
+                // The page stays where it was, and the caller learns of the failure.
+                m_offsetIndex -= addIndex;
+                throw;
             }
         }
         #endregion // DataSource
@@ -374,6 +377,7 @@ namespace Belveza.Runtime.Wrappers.ExchangeWS.UI
 
         private void InitializeComponent()
         {
+            this.components = new System.ComponentModel.Container();
             System.ComponentModel.ComponentResourceManager resources = new System.ComponentModel.ComponentResourceManager(typeof(ItemGrid));
             DevExpress.XtraGrid.StyleFormatCondition styleFormatCondition1 = new DevExpress.XtraGrid.StyleFormatCondition();
             this.gcolSenderName = new DevExpress.XtraGrid.Views.BandedGrid.BandedGridColumn();
@@ -381,7 +385,7 @@ namespace Belveza.Runtime.Wrappers.ExchangeWS.UI
             this.panelControl2 = new DevExpress.XtraEditors.PanelControl();
             this.panelControl3 = new DevExpress.XtraEditors.PanelControl();
             this.cmdNext = new DevExpress.XtraEditors.SimpleButton();
-            this.ilOutlook = new System.Windows.Forms.ImageList();
+            this.ilOutlook = new System.Windows.Forms.ImageList(this.components);
             this.cmdPrev = new DevExpress.XtraEditors.SimpleButton();
             this.lblPageIndex = new DevExpress.XtraEditors.LabelControl();
             this.repositoryItemImageComboBox2 = new DevExpress.XtraEditors.Repository.RepositoryItemImageComboBox();
@@ -394,7 +398,7 @@ namespace Belveza.Runtime.Wrappers.ExchangeWS.UI
             this.gcolDate = new DevExpress.XtraGrid.Views.BandedGrid.BandedGridColumn();
             this.gcolAttachment = new DevExpress.XtraGrid.Views.BandedGrid.BandedGridColumn();
             this.gcolDisplayName = new DevExpress.XtraGrid.Views.BandedGrid.BandedGridColumn();
-            this.tmrResize = new System.Windows.Forms.Timer();
+            this.tmrResize = new System.Windows.Forms.Timer(this.components);
             ((System.ComponentModel.ISupportInitialize)(this.repositoryItemImageComboBox1)).BeginInit();
             ((System.ComponentModel.ISupportInitialize)(this.panelControl2)).BeginInit();
             this.panelControl2.SuspendLayout();

@@ -160,6 +160,12 @@ namespace ExchangeViewer.Tests
                 Assert.Null(Grid(viewer).Rows[3].Cells["gcolSenderName"].Style.Font);
                 Assert.False(prev.Enabled);
 
+                // A page that cannot be read throws and leaves the grid on its page.
+                string projects = Path.Combine(m_root, Me, "Inbox", "Projects");
+                Directory.Move(projects, projects + ".away");
+                Assert.ThrowsAny<IOException>(() => next.PerformClick());
+                Directory.Move(projects + ".away", projects);
+
                 next.PerformClick();
                 next.PerformClick();
                 Assert.Equal(Enumerable.Range(1, 20).Select(i => $"Mail {21 - i:000}"), Subjects(viewer));

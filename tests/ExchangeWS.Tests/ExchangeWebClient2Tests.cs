@@ -1,6 +1,9 @@
 using System;
 using System.IO;
 using System.Linq;
+using System.Net;
+using System.Net.Security;
+using System.Security.Cryptography.X509Certificates;
 using System.Text;
 using System.Xml.Serialization;
 using Belveza.ECM.Formats.Xml;
@@ -29,6 +32,11 @@ namespace ExchangeWS.Tests
             "Content-Type: text/plain; charset=utf-8\r\n" +
             "\r\n" +
             "Please find the offer.\r\n";
+
+        /// <summary>A self-signed certificate for mail.example.org (DER, base64).</summary>
+        private const string SelfSignedCertificate =
+            "MIICFDCCAX2gAwIBAgIUfBzHYBskeGBhupNyWJCRWTSk9RAwDQYJKoZIhvcNAQELBQAwGzEZMBcGA1UEAwwQbWFpbC5leGFtcGxlLm9yZzAgFw0yNjEyMTMxOTQ4MThaGA8yMTI2MTExOTE5NDgxOFowGzEZMBcGA1UEAwwQbWFpbC5leGFtcGxlLm9yZzCBnzANBgkqhkiG9w0BAQEFAAOBjQAwgYkCgYEAupVYkmSq/BjnQnkHZGbv9pUVKGKOZ+QRzTdmFmR9d/zlcuxZuuzksmiY77j7gOA3/tGKFKSTSyfzK+gM/kvcdb1Rav2B0DDkPoaXY1oCRDt2vPT4Z+JhFLCOhyXNAZR1tr" +
+            "IXR5Kp4fmgLBt5yvltAaKzVMi6Jvz+AEbF6q1fN4cCAwEAAaNTMFEwHQYDVR0OBBYEFI8PkN43QhfG2iXdWmIoBJA9+msDMB8GA1UdIwQYMBaAFI8PkN43QhfG2iXdWmIoBJA9+msDMA8GA1UdEwEB/wQFMAMBAf8wDQYJKoZIhvcNAQELBQADgYEAJDZCjjxezfyWC0Sx5o7PL/hG62pN7md1ZEFLiEaDMB2ckvKVl+qHcOKJDs/bqkVVeVxGDVSCbCcG8Djl+38MNVbyxBinw6MXCl0x7S42p6AyrwjOY6EoKoyBldnnD2viQLKV/fg3uDfIeo1praAlLfi2hMoP0S01GLHnASvJ1rs=";
 
         public ExchangeWebClient2Tests()
         {
@@ -94,6 +102,23 @@ namespace ExchangeWS.Tests
             ExchangeWebClient2 unknown = new ExchangeWebClient2("nobody@example.org", "secret");
             Assert.Null(unknown.Service.Url);
             Assert.Throws<InvalidOperationException>(() => unknown.GetInboxFolder());
+
+            // The client's certificate check is process-wide: a self-signed certificate with another host name passes
+            // only when the program asks to ignore certificate errors.
+            X509Certificate2 selfSigned = new X509Certificate2(Convert.FromBase64String(SelfSignedCertificate));
+            X509Chain chain = new X509Chain();
+            chain.Build(selfSigned);
+            SslPolicyErrors errors = SslPolicyErrors.RemoteCertificateChainErrors | SslPolicyErrors.RemoteCertificateNameMismatch;
+            Assert.False(ServicePointManager.ServerCertificateValidationCallback(this, selfSigned, chain, errors));
+            ExchangeWebClient2.IgnoreAutoDiscoverSSLError = true;
+            try
+            {
+                Assert.True(ServicePointManager.ServerCertificateValidationCallback(this, selfSigned, chain, errors));
+            }
+            finally
+            {
+                ExchangeWebClient2.IgnoreAutoDiscoverSSLError = false;
+            }
         }
 
         [Fact]

@@ -98,6 +98,11 @@ namespace MAPI.Tests
                 Assert.Equal(new[] { "bernd@example.com", "carla@example.com" },
                     mm.GetMAILAddresses().Where(a => a.AddressType == MAILAddress.MailAddressType.To).Select(a => a.EmailAddress));
             }
+            // A .msg saved without transport headers has no From: the sender address is used.
+            using (MAPIMessage draft = new MAPIMessage { SenderName = "Anna Berg", SenderAddress = "anna.berg@example.com" })
+            {
+                Assert.Equal("anna.berg@example.com", draft.GetSenderInfo().EmailAddress);
+            }
         }
 
         [Fact]

@@ -108,13 +108,13 @@ namespace RemoteFileSystem.Tests
 			using (var server = new LoopbackHttpServer(Service))
 			{
 				var pdf = (RemoteFile)Assert.Single(List(server, "root/docs"));
-				pdf.CopyTo("root/c.pdf");
+				pdf.CopyTo("root/Q1 & Q2 #3.pdf");
 				pdf.MoveTo("root/docs/d.pdf");
 				((RemoteFile)List(server).Single(c => c.Name == "a.txt")).Delete();
 
-				Assert.Equal(new long?[] { 7, 7 }, new[] { m_tree["root/c.pdf"], m_tree["root/docs/d.pdf"] });
+				Assert.Equal(new long?[] { 7, 7 }, new[] { m_tree["root/Q1 & Q2 #3.pdf"], m_tree["root/docs/d.pdf"] });
 				Assert.False(m_tree.ContainsKey("root/a.txt") || m_tree.ContainsKey("root/docs/b.pdf"));
-				Assert.Contains("POST /root/docs/b.pdf?action=move&newfile=root/docs/d.pdf", m_requests);
+				Assert.Contains("POST /root/docs/b.pdf?action=move&newfile=root%2Fdocs%2Fd.pdf", m_requests);
 				Assert.Throws<WebException>(() => pdf.Delete());
 			}
 		}
