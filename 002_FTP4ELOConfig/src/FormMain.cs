@@ -482,7 +482,7 @@ namespace FTP4ELOConfig
 
 		private void btnUpdate_ItemClick(object sender, ItemClickEventArgs e)
 		{
-			string softwareSite = "http://updates.example/downloads/";
+			string softwareSite = "https://updates.example/downloads/";
 			ZipUtils zu = new ZipUtils();
 			try
 			{
@@ -664,12 +664,13 @@ namespace FTP4ELOConfig
 									{
 										string destPath = Path.Combine(destDir, Path.GetFileName(fileNames[i]));
 										string tmpFile = destPath + ".tmp";
+										bool existed = File.Exists(destPath);
 										using (FileStream fs = new FileStream(destPath, FileMode.Create, FileAccess.Write, FileShare.ReadWrite))
 										{
 											stream.WriteTo(fs);
 										}
 										string status = "CREATED";
-										if (File.Exists(destPath))
+										if (existed)
 										{
 											status = "UPDATED";
 										}
@@ -691,10 +692,9 @@ namespace FTP4ELOConfig
 							XtraMessageBox.Show("no file names");
 						}
 					}
-					catch (Exception)
+					catch (Exception ex)
 					{
-
-
+						XtraMessageBox.Show(ex.Message);
 					}
 				}
 			}

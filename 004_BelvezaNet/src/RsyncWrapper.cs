@@ -59,7 +59,7 @@ namespace Belveza.Net
                 opts += "a";
             if (!String.IsNullOrEmpty(KeyFileName))
             {
-                sshCmd += " -e \"ssh -i " + CygwinTools.CygwinEncodeDir(KeyFileName);
+                sshCmd += " -e \"ssh -i '" + CygwinTools.CygwinEncodeDir(KeyFileName) + "'";
                 if (!StrictHostKeyCheck)
                     sshCmd += " -o StrictHostKeyChecking=no";
                 sshCmd += "\"";
@@ -67,7 +67,7 @@ namespace Belveza.Net
             if (DeleteRemote)
                 sshCmd += " --delete";
             if (!String.IsNullOrEmpty(this.Exclude))
-                sshCmd += " --exclude=" + Exclude;
+                sshCmd += " --exclude=\"" + Exclude.Replace("\"", "\\\"") + "\"";
 
             if (!String.IsNullOrEmpty(opts))
                 opts = "-" + opts;
@@ -96,26 +96,32 @@ namespace Belveza.Net
                     p.OutputDataReceived += new DataReceivedEventHandler(p_OutputDataReceived);
                 }
 
-                if (p.Start())
+                try
                 {
-                    if (p.StartInfo.RedirectStandardOutput)
+                    if (p.Start())
                     {
-                        p.BeginOutputReadLine();
-                        p.BeginErrorReadLine();
+                        if (p.StartInfo.RedirectStandardOutput)
+                        {
+                            p.BeginOutputReadLine();
+                            p.BeginErrorReadLine();
+                        }
+                        p.WaitForExit();
+                        if (p.ExitCode != 0)
+                        {
+                            throw new Exception("Rsync unexpected exit code: " + p.ExitCode);
+                        }
                     }
-                    p.WaitForExit();
-                    if (p.ExitCode != 0)
+                    else
                     {
-                        throw new Exception("Rsync unexpected exit code: " + p.ExitCode);
+                        throw new Exception("Cannot start process");
                     }
                 }
-                else
+                finally
                 {
-                    throw new Exception("Cannot start process");
-                }
-                if (p.Tag != null)
-                {
-                    ((StreamWriter)p.Tag).Dispose();
+                    if (p.Tag != null)
+                    {
+                        ((StreamWriter)p.Tag).Dispose();
+                    }
                 }
 
             }
@@ -123,12 +129,15 @@ namespace Belveza.Net
 
         void p_OutputDataReceived(object sender, DataReceivedEventArgs e)
         {
-             ((StreamWriter)((TaggedProcess)sender).Tag).WriteLine(e.Data);
+            // Output and error lines arrive on two threads; they take turns on the writer.
+            lock (((TaggedProcess)sender).Tag)
+                ((StreamWriter)((TaggedProcess)sender).Tag).WriteLine(e.Data);
         }
 
         void p_ErrorDataReceived(object sender, DataReceivedEventArgs e)
         {
-            ((StreamWriter)((TaggedProcess)sender).Tag).WriteLine(e.Data);
+            lock (((TaggedProcess)sender).Tag)
+                ((StreamWriter)((TaggedProcess)sender).Tag).WriteLine(e.Data);
         }
     }
 }

@@ -105,6 +105,8 @@ namespace Belveza.Net
 
         public void UploadStream(Stream stm, string altFileName)
         {
+            if (m_connection == null)
+                OpenConnection();
             using (InputStreamWrapper wrp = new InputStreamWrapper(stm))
             {
                 m_connection.SftpChannel.put(wrp, new Tamir.SharpSsh.java.String(altFileName), ChannelSftp.OVERWRITE);

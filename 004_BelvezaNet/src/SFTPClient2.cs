@@ -118,6 +118,7 @@ namespace Belveza.Net
                 {
                     wh.WaitOne();
                 }
+                m_innerClient.EndUploadFile(iar);
                 if (useTempExtension)
                     m_innerClient.RenameFile(uploadRemoteFileName, remoteFileName);
 

@@ -23,11 +23,11 @@ namespace Belveza.Management.Tomcat
             public static extern int CloseServiceHandle(IntPtr handle);
             [DllImport("advapi32.dll", CharSet=CharSet.Auto, SetLastError=true)]
             public static extern IntPtr OpenSCManager(string machineName, string databaseName, SC_MANAGER_ACCESS dwAccess);
-            [DllImport("Advapi32.dll")]
+            [DllImport("Advapi32.dll", SetLastError=true)]
             public static extern IntPtr CreateService(IntPtr hManager, string lpSvcName, string lpDisplayName, SERVICE_ACCESS dwDesiredAccess, int dwServiceType, int dwStartType, int dwErrorControl, string lpPathName, string lpLoadOrderGroup, int lpdwTagId, string lpDependencies, string lpServiceStartName, string lpPassword);
             [DllImport("advapi32.dll", SetLastError=true)]
             public static extern IntPtr OpenService(IntPtr hManager, string lpSvcName, int dwNumServiceArgs);
-            [DllImport("advapi32.dll")]
+            [DllImport("advapi32.dll", SetLastError=true)]
             public static extern int DeleteService(IntPtr hService);
             [DllImport("kernel32.dll")]
             public static extern int GetLastError();
@@ -245,8 +245,11 @@ namespace Belveza.Management.Tomcat
                             log.InfoFormat("delete of service successful, ServiceName:={0}", m_servicename);
                         }
                         else
+                        {
+                            m_lastErrorCode = Marshal.GetLastWin32Error();
                             log.ErrorFormat("delete of service failed, ServiceName:={0}, LastError:={1}",
-                                m_servicename, APIWrapper.GetLastError());
+                                m_servicename, m_lastErrorCode);
+                        }
 
                         APIWrapper.CloseServiceHandle(hService);
                     }

@@ -164,7 +164,7 @@ namespace Belveza.Management.Tomcat
                         getCommandRunner().RunCommand(string.Format("sudo useradd -g {0} -d {1} {0}", quoteShellArgument(tomcatUser), quoteShellArgument(m_options.HomePath)));
                         getCommandRunner().CommandTimeout = null;
                     }
-                    catch(Exception) { }
+                    catch(Exception) { getCommandRunner().CommandTimeout = null; }
                     userCreated = true;
                     continue;
                 }

@@ -51,7 +51,7 @@ namespace Belveza.Management.Tomcat
 			if (string.IsNullOrEmpty(m_options.ServiceExePath)) throw new ArgumentException("Service exe path not specified");
 			if (!File.Exists(m_options.ServiceExePath)) throw new FileNotFoundException("Service exe file not found", m_options.ServiceExePath);
 
-			var path = m_options.ServiceExePath + " //RS//" + m_options.ServiceName;
+			var path = "\"" + m_options.ServiceExePath + "\" //RS//" + m_options.ServiceName;
 
 			var serviceInstaller = new ServiceInstaller(m_options.ServiceName, path);
 			serviceInstaller.StartMode = m_options.ServiceStartMode;

@@ -67,13 +67,17 @@ namespace Belveza.Management.Tomcat
 
         public override string ToString()
         {
-            // Falls back to the type name when no base URL is set.
+            // Falls back to the type name when no base URL is set, and to the base URL itself when
+            // it is no absolute URL (e.g. a host name without scheme).
             string ret = base.ToString();
 
             if (!string.IsNullOrEmpty(m_baseURL))
             {
-                Uri uri = this.GetBaseURI();
-                ret = string.Format("{0}:{1}", uri.Host, uri.Port);
+                Uri uri;
+                if (Uri.TryCreate(m_baseURL, UriKind.Absolute, out uri))
+                    ret = string.Format("{0}:{1}", uri.Host, uri.Port);
+                else
+                    ret = m_baseURL;
             }
 
             return ret;

@@ -112,7 +112,7 @@ namespace ConfigProgramJobs.Tests
                 return p == "/downloads/ddi4elo/stable/DDI_2.0.0.0_20250301.zip" ? package : null;
             }))
             {
-                LoopbackSite.Map("http://updates.example/");
+                LoopbackSite.Map("https://updates.example/");
                 Program.UpdateChannel = "stable,beta";
                 string[] options = null;
                 string downloaded = null, upToDate = null;

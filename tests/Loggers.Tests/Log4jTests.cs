@@ -121,6 +121,7 @@ namespace Loggers.Tests
             Assert.Equal(new[] { "app.log", "other.log" }, files.Select(f => f.Name));
             Assert.Equal(new[] { "app.log.1", "app.log.2024-01-14" }, files[0].Versions.Select(v => v.Name).OrderBy(n => n));
             Assert.Equal("other-2024-01-15.log", Assert.Single(files[1].Versions).Name);
+            Assert.Equal(Path.Combine(dir, "app.log"), Log4jUtils.GetNormalizedLogFileName(Path.Combine(dir, "app.log.2024-01-14")));
         }
 
         [Fact]

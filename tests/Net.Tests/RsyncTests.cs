@@ -47,11 +47,35 @@ namespace Net.Tests
 		[Fact]
 		public void SyncDir_ThrowsOnBadArgumentsAndRsyncFailure()
 		{
-			var rsync = new RsyncWrapper { BinPath = "/usr/bin/rsync" };
+			var rsync = new RsyncWrapper { BinPath = "/usr/bin/rsync", LogFileName = Path.Combine(m_dir, "rsync.log") };
 			Assert.Throws<ArgumentException>(() => rsync.SyncDir("", "x"));
 			Assert.Throws<ArgumentException>(() => rsync.SyncDir("x", null));
 			var ex = Assert.Throws<Exception>(() => rsync.SyncDir(Src("missing") + "/", Path.Combine(m_dir, "dst")));
 			Assert.StartsWith("Rsync unexpected exit code", ex.Message);
+			Assert.Contains("missing", File.ReadAllText(rsync.LogFileName));
+		}
+
+		[Fact]
+		public void SyncDir_HandsAKeyFileWithSpacesToSshAsOneArgument()
+		{
+			// An ssh on the PATH that notes its arguments and fails, so rsync stops there.
+			string bin = Path.Combine(m_dir, "bin");
+			Directory.CreateDirectory(bin);
+			File.WriteAllText(Path.Combine(bin, "ssh"), "#!/bin/sh\nprintf '%s\\n' \"$@\" > " + Path.Combine(m_dir, "ssh-args") + "\nexit 255\n");
+			System.Diagnostics.Process.Start("chmod", "+x " + Path.Combine(bin, "ssh")).WaitForExit();
+			string key = Path.Combine(m_dir, "my keys", "id_rsa");
+			string path = Environment.GetEnvironmentVariable("PATH");
+			Environment.SetEnvironmentVariable("PATH", bin + ":" + path);
+			try
+			{
+				var rsync = new RsyncWrapper { BinPath = "/usr/bin/rsync", HostName = "files.example.org", KeyFileName = key };
+				Assert.Throws<Exception>(() => rsync.SyncDir(Src("sub") + "/", "/in"));
+			}
+			finally
+			{
+				Environment.SetEnvironmentVariable("PATH", path);
+			}
+			Assert.Contains(key, File.ReadAllLines(Path.Combine(m_dir, "ssh-args")));
 		}
 
 		[Fact]

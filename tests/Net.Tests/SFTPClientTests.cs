@@ -59,6 +59,11 @@ namespace Net.Tests
 				client.DownloadFile("a.txt", copy);
 				Assert.Equal("alpha", File.ReadAllText(copy));
 			}
+			using (var client = new SFTPClient(Settings()))
+			{
+				client.UploadStream(new MemoryStream(Encoding.UTF8.GetBytes("delta")), m_remoteDir + "/d.txt");
+			}
+			Assert.Equal("delta", File.ReadAllText(Path.Combine(m_remoteDir, "d.txt")));
 		}
 
 		[Fact]
@@ -91,6 +96,9 @@ namespace Net.Tests
 
 				client.UploadFile(local, m_remoteDir + "/sub", false);
 				Assert.True(client.Exists(local, m_remoteDir + "/sub"));
+				// A folder the user may not write to: the failed upload throws.
+				Directory.CreateDirectory(Path.Combine(m_remoteDir, "locked"));
+				Assert.ThrowsAny<Exception>(() => client.UploadFile(local, m_remoteDir + "/locked", false));
 
 				var output = new StringWriter();
 				TextWriter console = Console.Out;

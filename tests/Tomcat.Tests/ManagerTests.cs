@@ -50,6 +50,8 @@ namespace Tomcat.Tests
 			var apps = manager.GetWebappList();
 			Assert.Equal(new[] { "/", "/manager", "/app" }, apps.Select(a => a.Name));
 			Assert.Same(manager, apps[0].Manager);
+			// Shown in a list by host and port, or as given when the address has no scheme.
+			Assert.Equal("tomcat.example.org", new TomcatConnectionInfo("tomcat.example.org", "script", "pw:1").ToString());
 		}
 
 		[Fact]

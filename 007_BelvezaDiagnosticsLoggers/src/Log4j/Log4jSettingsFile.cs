@@ -203,7 +203,7 @@ namespace Belveza.Diagnostics.Loggers.Log4j
 					if (string.Compare(logger.Name, "rootLogger", true) != 0)
 						name += "logger.";
 					name += logger.Name;
-					m_propsFile.Entries.Add(val = new JavaPropertiesFile.JavaPropertyValue() { Name = name });
+					m_propsFile.Entries.Add(val = logger.PropertiesValueObject = new JavaPropertiesFile.JavaPropertyValue() { Name = name });
 				}
 
 				var valueList = new List<string>();

@@ -39,8 +39,9 @@ namespace Belveza.Diagnostics.Loggers.Log4j
 
                 string ret = System.IO.Path.Combine(Path.GetDirectoryName(fullName), fileName);
 
-                // Restores the extension dropped above, so app-2024-01-15.log becomes app.log.
-                if (!ret.EndsWith(ext)) ret += ext;
+                // Restores the extension dropped above, so app-2024-01-15.log becomes app.log; a
+                // date that was the extension stays removed, so app.log.2024-01-01 becomes app.log.
+                if (!ret.EndsWith(ext) && ext != "." + m.Value) ret += ext;
                 return ret;
 
 
