@@ -27,11 +27,11 @@ namespace Belveza.Management.ELO
 
                     if (returnVersion)
                     {
-                        // Assumes the CLSID key exists; if it is missing, keyLocalServer32 is null
-                        // and GetValue throws.
+                        // Without a CLSID or LocalServer32 key there is no command line, and the
+                        // client counts as not installed.
                         using (var keyLocalServer32 = Registry.ClassesRoot.OpenSubKey($@"CLSID\{clsid}\LocalServer32"))
                         {
-                            var cmdLine = keyLocalServer32.GetValue(string.Empty) as string;
+                            var cmdLine = keyLocalServer32?.GetValue(string.Empty) as string;
 
                             if (!string.IsNullOrEmpty(cmdLine))
                             {

@@ -297,9 +297,9 @@ namespace Belveza.Management.ELO
         {
             var currentProfiles = GetProfiles();
 
-            // Throws if more than one profile matches the name ignoring case, for example the same
-            // name in HKCU and HKLM.
-            var profile = currentProfiles.SingleOrDefault(i => string.Compare(i.Name, profileName, true) == 0);
+            // When several profiles match the name ignoring case, for example the same name in HKCU
+            // and HKLM, the first in GetProfiles' order wins: current user, machine, 32-bit machine.
+            var profile = currentProfiles.FirstOrDefault(i => string.Compare(i.Name, profileName, true) == 0);
 
             return profile;
         }
@@ -485,10 +485,13 @@ namespace Belveza.Management.ELO
         public static void RemoveProfiles(string[] idsToRemove = null, bool currentUser = true)
         {
 
-            // Throws NullReferenceException if the profiles key does not exist in the chosen hive.
+            // Does nothing if the profiles key does not exist in the chosen hive.
             using (var regRoot = currentUser ? Registry.CurrentUser : Registry.LocalMachine)
             using (var clientJavaKey = regRoot.OpenSubKey(@"SOFTWARE\JavaSoft\Prefs\ELO Digital Office\eloenterprise", true))
             {
+                if (clientJavaKey == null)
+                    return;
+
                 var currentKeys = clientJavaKey.GetValueNames();
 
                 var removeKeyName = "name";
@@ -552,6 +555,29 @@ namespace Belveza.Management.ELO
                         }
                     }
                 }
+
+                // The remaining profiles move down to close the gaps, as readers stop at the first
+                // missing index.
+                var remainingIndices = clientJavaKey.GetValueNames().Where(i => i.StartsWith(removeKeyName))
+                    .Select(i => { int n; return int.TryParse(i.Substring(removeKeyName.Length), out n) ? n : 0; })
+                    .Where(i => i > 0).OrderBy(i => i).ToArray();
+                int nextIndex = 1;
+                foreach (var index in remainingIndices)
+                {
+                    if (index != nextIndex)
+                    {
+                        foreach (var valueName in new[] { removeKeyName, "archive", "alternate" })
+                        {
+                            var value = clientJavaKey.GetValue(valueName + index);
+                            if (value != null)
+                            {
+                                clientJavaKey.SetValue(valueName + nextIndex, value);
+                                clientJavaKey.DeleteValue(valueName + index);
+                            }
+                        }
+                    }
+                    nextIndex++;
+                }
             }
         }
 
@@ -570,10 +596,10 @@ namespace Belveza.Management.ELO
 
             var existingProfiles = GetProfiles();
 
-            // Matches only within the same hive, so a user profile never overwrites a machine
-            // profile with the same name.
+            // Matches only within the key written below, so a user profile never overwrites a machine
+            // profile with the same name, and 32-bit machine profiles count as another key.
             var exProfile = existingProfiles.Where(i => string.Compare(i.Name, profile.Name, ignoreCase) == 0 &&
-                                                        i.IsUserProfile == profile.IsUserProfile).FirstOrDefault();
+                                                        i.IsUserProfile == profile.IsUserProfile && i.RegPath.IndexOf(@"\Wow6432Node\", StringComparison.OrdinalIgnoreCase) < 0).FirstOrDefault();
 
             int targetIndex = 1;
 
@@ -588,7 +614,7 @@ namespace Belveza.Management.ELO
                 // never read past.
                 while (true)
                 {
-                    exProfile = existingProfiles.Where(i => targetIndex.Equals(i.Index) && i.IsUserProfile == profile.IsUserProfile).FirstOrDefault();
+                    exProfile = existingProfiles.Where(i => targetIndex.Equals(i.Index) && i.IsUserProfile == profile.IsUserProfile && i.RegPath.IndexOf(@"\Wow6432Node\", StringComparison.OrdinalIgnoreCase) < 0).FirstOrDefault();
                     if (exProfile == null)
                         break;
                     else
@@ -607,10 +633,11 @@ namespace Belveza.Management.ELO
                     if (clientJavaKey == null)
                         throw new ArgumentNullException(@"Cannot open subkey JavaSoft\Prefs\ELO Digital Office\eloenterprise for writing");
 
-                    // Only name and archive are written; an existing alternate value stays and may
+                    // Name and archive are written; an older alternate value is removed, as it would
                     // still override archive when read.
                     clientJavaKey.SetValue("name" + targetIndex, EncodeJavaRegString(profile.Name));
                     clientJavaKey.SetValue("archive" + targetIndex, EncodeJavaRegString(profile.IndexServerURL));
+                    clientJavaKey.DeleteValue("alternate" + targetIndex, false);
 
 
                 }

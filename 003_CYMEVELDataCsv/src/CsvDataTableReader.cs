@@ -32,8 +32,8 @@ namespace CYMEVEL.Data.Csv
         }
 
         /// <summary>
-        /// Empty or null input always fails with data null; spaces are stripped before non-string
-        /// parsing, so "1 000" parses as 1000.
+        /// Empty or null input always fails with data null; spaces are stripped before parsing
+        /// other than string and date, so "1 000" parses as 1000 and a date keeps its time.
         /// </summary>
         private bool tryGetValue(string str, Type type, out object data)
         {
@@ -49,7 +49,8 @@ namespace CYMEVEL.Data.Csv
                 }
                 else
                 {
-                    str = str.Replace(" ", string.Empty);
+                    if (!type.Equals(typeof(DateTime)))
+                        str = str.Replace(" ", string.Empty);
 
                     if (type.Equals(typeof(decimal)))
                     {
@@ -118,7 +119,7 @@ namespace CYMEVEL.Data.Csv
             DataTable table = null,
             string fileName = null)
         {
-            using (StreamReader reader = new StreamReader(stm))
+            using (StreamReader reader = new StreamReader(stm, m_encoding))
             {
                 return Read(reader, table, fileName);
             }
@@ -243,7 +244,11 @@ namespace CYMEVEL.Data.Csv
                                     type = typeof(DateTime);
                                 else if (tryGetValue(str, typeof(decimal), out dummy))
                                     type = typeof(decimal);
-                                columnTypes.Add(type);
+                                // Without a header the string types added above are replaced.
+                                if (ii < columnTypes.Count)
+                                    columnTypes[ii] = type;
+                                else
+                                    columnTypes.Add(type);
                             }
                         }
                         else

@@ -147,7 +147,7 @@ namespace BrisaZa
                             if (MetaMappings.ContainsKey(skeyName))
                             {
                                 // re-assign
-                                skeyName = MetaMappings[skeyName].ToString();
+                                skeyName = Convert.ToString(MetaMappings[skeyName]);
 
                                 if ( String.IsNullOrEmpty(skeyName))
                                 {

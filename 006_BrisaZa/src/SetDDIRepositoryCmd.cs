@@ -46,6 +46,12 @@ namespace BrisaZa
                 var existingRepo = c.Repositories.Where(i => String.Compare(i.AliasName, 
                     AliasName, true) == 0).FirstOrDefault();
 
+                if (existingRepo == null)
+                {
+                    this.WriteWarning("No repository found with alias name " + AliasName);
+                    return;
+                }
+
                 // Other repository settings remain as they were; the change is not saved here.
                 existingRepo.EndPointURL = EndPointURL;
                 existingRepo.UserName = UserName;

@@ -150,9 +150,9 @@ namespace Belveza.Documents.Compilation
             // Get a table row with target table name via regex search on the cell text <tablename::fieldname>
             var allTableRows = new Dictionary<string, TableRow>(StringComparer.CurrentCultureIgnoreCase);
 
-            // Takes the first descendant of the Document, normally the Body. Only tables that are
-            // direct children of that element are scanned, so nested tables are skipped.
-            var body = wordprocessingDocument.MainDocumentPart.Document.Descendants().FirstOrDefault();
+            // Only tables that are direct children of the Body are scanned, so nested tables are
+            // skipped.
+            var body = wordprocessingDocument.MainDocumentPart.Document.Body;
 
             // Regex pattern
             var tableNameRegex = new Regex(@"\<(?<TableName>\w+)::(?<FieldName>\w+)\>");
@@ -300,7 +300,7 @@ namespace Belveza.Documents.Compilation
                         for (int i = 1; i < lines.Length; i++)
                         {
                             var br = elementInParagraph.Parent.InsertAfter(new DocumentFormat.OpenXml.Wordprocessing.Break(), elementInParagraph);
-                            var txt = elementInParagraph.Parent.InsertAfter(new Text(), br);
+                            var txt = elementInParagraph.Parent.InsertAfter(new Text() { Space = SpaceProcessingModeValues.Preserve }, br);
                             txt.Text = lines[i];
 
                             // Continues the chain so each following line is inserted after the

@@ -158,6 +158,7 @@ Copy-DDIImportJob -HomeDir $h A B");
             Assert.Equal("http://127.0.0.1:8080/ix", repo.Properties["EndPointURL"].Value);
             Assert.Equal("admin", repo.Properties["UserName"].Value);
             Assert.Equal("s3cret", repo.Properties["Password"].Value);
+            Assert.Equal("No repository found with alias name missing", Run("Set-DDIRepository -HomeDir $h -AliasName missing -UserName x 3>&1").Single().ToString());
         }
 
         [Fact]

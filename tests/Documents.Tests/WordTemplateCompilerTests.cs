@@ -26,7 +26,7 @@ namespace Documents.Tests
 			string file = Path.Combine(m_dir, name);
 			using (var doc = WordprocessingDocument.Create(file, WordprocessingDocumentType.Document))
 			{
-				doc.AddMainDocumentPart().Document = new Document(new Body(body));
+				doc.AddMainDocumentPart().Document = new Document(new DocumentBackground { Color = "FFFFFF" }, new Body(body));
 			}
 			return file;
 		}

@@ -18,6 +18,7 @@ namespace ELO.Tests
 	public class RegistryTests : IDisposable
 	{
 		private const string ClientKey = @"SOFTWARE\JavaSoft\Prefs\ELO Digital Office\eloenterprise";
+		private const string ClientKey32 = @"SOFTWARE\Wow6432Node\JavaSoft\Prefs\ELO Digital Office\eloenterprise";
 		private readonly string m_dir = Path.Combine(Path.GetTempPath(), "elo-tests-" + Guid.NewGuid().ToString("N"));
 
 		public RegistryTests()
@@ -38,6 +39,7 @@ namespace ELO.Tests
 		{
 			Registry.CurrentUser.DeleteSubKeyTree(ClientKey, false);
 			Registry.LocalMachine.DeleteSubKeyTree(ClientKey, false);
+			Registry.LocalMachine.DeleteSubKeyTree(ClientKey32, false);
 			Registry.ClassesRoot.DeleteSubKeyTree("elotest", false);
 			Registry.ClassesRoot.DeleteSubKeyTree(JavaClientGlobals.ProgId, false);
 		}
@@ -50,6 +52,7 @@ namespace ELO.Tests
 		[Fact]
 		public void Profiles_SetGetUpdateRemove()
 		{
+			JavaClientProfile.RemoveProfiles(null, false);
 			JavaClientProfile.SetProfile(Profile("Test Archive", "http://elo:9090/ix-Archiv/ix"));
 			JavaClientProfile.SetProfile(Profile("Second", "https://elo2/ix-B/ix"));
 			JavaClientProfile.SetProfile(Profile("Machine", "http://elo3/ix-C/ix", false));
@@ -67,6 +70,8 @@ namespace ELO.Tests
 			Assert.Equal("https://elo2/ix-B/ix", second.IndexServerURL);
 			Assert.Equal("https://elo2/web-B", second.GetWebClientURL());
 
+			using (var key = Registry.CurrentUser.OpenSubKey(ClientKey, true))
+				key.SetValue("alternate2", JavaClientProfile.EncodeJavaRegString("https://elo2.example.org/ix-B/ix"));
 			JavaClientProfile.SetProfile(Profile("SECOND", "https://elo2/ix-New/ix"), true);
 			Assert.Equal("https://elo2/ix-New/ix", JavaClientProfile.GetProfile("Second").IndexServerURL);
 			Assert.Equal(3, JavaClientProfile.GetProfiles().Length);
@@ -84,13 +89,31 @@ namespace ELO.Tests
 			JavaClientProfile.SetProfile(Profile("A", "http://a/ix-A/ix"));
 			JavaClientProfile.SetProfile(Profile("B", "http://b/ix-B/ix"));
 			JavaClientProfile.RemoveProfiles(new[] { "A" });
+			Assert.Equal(new[] { "B" }, JavaClientProfile.GetProfiles().Select(p => p.Name));
 			JavaClientProfile c = Profile("C", "http://c/ix-C/ix");
 			JavaClientProfile.SetProfile(c);
-			Assert.Equal(1, c.Index);
-			Assert.Equal(new[] { "C", "B" }, JavaClientProfile.GetProfiles().Select(p => p.Name));
+			Assert.Equal(2, c.Index);
+			Assert.Equal(new[] { "B", "C" }, JavaClientProfile.GetProfiles().Select(p => p.Name));
 
 			Assert.Throws<ArgumentException>(() => JavaClientProfile.SetProfile(Profile("", "http://x")));
 			Assert.Throws<ArgumentException>(() => JavaClientProfile.SetProfile(Profile("X", null)));
+		}
+
+		[Fact]
+		public void Profiles_32BitMachineKeyIsApartAndTheFirstOfEqualNamesIsFound()
+		{
+			using (var key = Registry.LocalMachine.CreateSubKey(ClientKey32))
+			{
+				key.SetValue("name1", JavaClientProfile.EncodeJavaRegString("Old"));
+				key.SetValue("archive1", JavaClientProfile.EncodeJavaRegString("http://old/ix-Old/ix"));
+			}
+			JavaClientProfile machine = Profile("New", "http://new/ix-New/ix", false);
+			JavaClientProfile.SetProfile(machine);
+			Assert.Equal(1, machine.Index);
+
+			JavaClientProfile.SetProfile(Profile("Old", "http://user/ix-Old/ix"));
+			Assert.Equal(new[] { "Old", "New", "Old" }, JavaClientProfile.GetProfiles().Select(p => p.Name));
+			Assert.Equal("http://user/ix-Old/ix", JavaClientProfile.GetProfile("old").IndexServerURL);
 		}
 
 		[Fact]
@@ -145,6 +168,8 @@ namespace ELO.Tests
 			JavaClientInfo info = JavaClientHelper.GetClientInfo(false);
 			Assert.True(info.IsInstalled);
 			Assert.Null(info.ClientExe);
+			// No LocalServer32 registration: not installed.
+			Assert.False(JavaClientHelper.GetClientInfo(true).IsInstalled);
 		}
 
 		[Fact]

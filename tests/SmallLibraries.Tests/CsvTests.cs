@@ -19,16 +19,22 @@ namespace SmallLibraries.Tests
         public void ReadDetectsColumnTypesAndRecordsConversionErrors()
         {
             var reader = Reader();
-            CsvDataTable table = reader.Read(Csv("Name;Date;Amount\nAnna;16.01.2024;12,50\nBernd;x;3\n"), null, "people.csv");
+            CsvDataTable table = reader.Read(Csv("Name;Date;Amount\nAnna;16.01.2024 08:15;12,50\nBernd;x;3\n"), null, "people.csv");
 
             Assert.Equal("people", table.TableName);
             Assert.Equal(typeof(DateTime), table.Columns["Date"].DataType);
+            Assert.Equal(new DateTime(2024, 1, 16, 8, 15, 0), table.Rows[0]["Date"]);
             Assert.Equal(typeof(decimal), table.Columns["Amount"].DataType);
             Assert.Equal(12.5m, table.Rows[0]["Amount"]);
             Assert.Equal(DBNull.Value, table.Rows[1]["Date"]);
             var error = Assert.Single(reader.ConversionErrors);
             Assert.Equal(1, error.RowIndex);
             Assert.Equal(1, error.ColIndex);
+
+            Encoding latin1 = Encoding.GetEncoding("ISO-8859-1");
+            reader = Reader();
+            reader.Encoding = latin1;
+            Assert.Equal("M\u00fcller", reader.Read(new MemoryStream(latin1.GetBytes("Name\nM\u00fcller\n"))).Rows[0]["Name"]);
         }
 
         [Fact]
