@@ -14,8 +14,6 @@ using FTP4ELOConfig;
 using Xunit;
 using Action = System.Action;
 
-[assembly: CollectionBehavior(DisableTestParallelization = true)]
-
 namespace ConfigProgram.Tests
 {
     /// <summary>

@@ -17,8 +17,6 @@ using DevExpress.XtraEditors.Mask;
 using EloixClient.IndexServer;
 using Xunit;
 
-[assembly: CollectionBehavior(DisableTestParallelization = true)]
-
 namespace KeywordingControl.Tests
 {
     /// <summary>
