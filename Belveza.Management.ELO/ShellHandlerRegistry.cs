@@ -65,14 +65,14 @@ namespace Belveza.Management.ELO
                 // for Windows.
                 key.SetValue("URL Protocol", "");
 
-                using (var iconKey = key.CreateSubKey("shell\\open\\command"))
+                using (var commandKey = key.CreateSubKey("shell\\open\\command"))
                 {
                     
                     // The quoted "%1" gets the full URL as one argument, even when it contains
                     // spaces.
                     var path = "\"" + m_exeName + "\" \"%1\"";
 
-                    iconKey.SetValue("", path);
+                    commandKey.SetValue("", path);
 
                 }
             }

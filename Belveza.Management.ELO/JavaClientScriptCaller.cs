@@ -2,7 +2,6 @@ using Microsoft.Win32;
 using Belveza.Net.WebClient;
 using System;
 using System.Collections.Generic;
-using System.Collections.Specialized;
 using System.Linq;
 
 namespace Belveza.Management.ELO
@@ -64,12 +63,10 @@ namespace Belveza.Management.ELO
                 {
                     if (parameters != null)
                     {
-                        var qs = new NameValueCollection();
                         foreach (var key in parameters.Keys)
                         {
                             // Parameters go into the WebClient's own QueryString, which is
-                            // appended to the URL on download; the local qs collection is never
-                            // used.
+                            // appended to the URL on download.
                             wc.QueryString.Add(key, parameters[key]);
                         }
 

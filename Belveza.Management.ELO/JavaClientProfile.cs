@@ -85,7 +85,7 @@ namespace Belveza.Management.ELO
 
             // Order matters: the uppercase "/" markers are removed first, then "\" becomes "/", so
             // "/Test\x" decodes to "Test/x".
-            strin = strin.Replace(@"/", "").Replace(@"\", "/"); ;
+            strin = strin.Replace(@"/", "").Replace(@"\", "/");
             return strin;
         }
 
@@ -178,11 +178,10 @@ namespace Belveza.Management.ELO
             // method silently does nothing.
             var progFilesX86 = Environment.GetFolderPath(Environment.SpecialFolder.ProgramFilesX86);
             var edgePath = Path.Combine(progFilesX86, @"Microsoft\Edge\Application\msedge.exe");
-            var exeFile = edgePath;
 
-            if (File.Exists(exeFile))
+            if (File.Exists(edgePath))
             {
-                var edgeInfo = new ProcessStartInfo(exeFile);
+                var edgeInfo = new ProcessStartInfo(edgePath);
                 edgeInfo.LoadUserProfile = true;
                 // With UseShellExecute false and a UserName set, Edge runs as that account; a null
                 // UserName starts it as the current user.
@@ -218,7 +217,7 @@ namespace Belveza.Management.ELO
                 {
                     // ServerLocation holds the EloClient.jar path; the .bat path, the JVM and the
                     // native library folder are all derived from it.
-                    execClient = (string)Convert.ToString(keyCLSID.GetValue("ServerLocation"));
+                    execClient = Convert.ToString(keyCLSID.GetValue("ServerLocation"));
                     serverClientExe = execClient;
                     //execClient<-EloClient.jar
                     execClient = execClient.Replace(@"EloClient.jar", @"EloClient.bat");
