@@ -147,7 +147,7 @@ namespace Belveza.Ftp4Elo.Configuration.UI
 		/// <summary>
 		/// The control of the section worked in last.
 		/// </summary>
-		public Control InnertCtxControl
+		public Control InnerCtxControl
 		{
 			get { return m_activeControl; }
 		}

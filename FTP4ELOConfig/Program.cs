@@ -93,7 +93,7 @@ namespace FTP4ELOConfig {
 
       string defaultSupportToolPath = string.Empty;
 
-      string workingDirectory = Path.GetDirectoryName(System.Reflection.Assembly.GetExecutingAssembly().Location);
+      string programDirectory = Path.GetDirectoryName(System.Reflection.Assembly.GetExecutingAssembly().Location);
 
 
       string homePath = string.Empty;
@@ -335,7 +335,7 @@ namespace FTP4ELOConfig {
         }
 
         if (string.IsNullOrEmpty(defaultSupportToolPath)) {
-          defaultSupportToolPath = Path.Combine(workingDirectory, "SupportTool\\SYLERIXSupportTool.exe");
+          defaultSupportToolPath = Path.Combine(programDirectory, "SupportTool\\SYLERIXSupportTool.exe");
           defaultSupportToolPath = Path.GetFullPath(defaultSupportToolPath);
 
         }

@@ -216,7 +216,7 @@ namespace FTP4ELOConfig
 			btnNew.Enabled = ctx.SupportsAction(ContextAction.New);
 			btnDelete.Enabled = ctx.SupportsAction(ContextAction.Delete);
 			btnEdit.Enabled = ctx.SupportsAction(ContextAction.Edit);
-			miExportImportJobs.Enabled = ((m_ftp4EloDashboard.InnertCtxControl) as ImportDirListControl) != null;
+			miExportImportJobs.Enabled = ((m_ftp4EloDashboard.InnerCtxControl) as ImportDirListControl) != null;
 		}
 
 		private void ServerConfig_IsDirtyChanged(object sender, EventArgs e)
@@ -389,13 +389,13 @@ namespace FTP4ELOConfig
 				return;
 			}
 
-			string logbackConfigFile = Ftp4EloGlobals.LoggerConfigFile;
+			string loggerConfigFile = Ftp4EloGlobals.LoggerConfigFile;
 			string expectedLogFilePath = null;
 			List<string> logFilesFound = new List<string>();
 			int logFilesMax = 5;
-			if (File.Exists(logbackConfigFile))
+			if (File.Exists(loggerConfigFile))
 			{
-				expectedLogFilePath = Log4jUtils.GetLogFilePath(logbackConfigFile);
+				expectedLogFilePath = Log4jUtils.GetLogFilePath(loggerConfigFile);
 				if (expectedLogFilePath != null)
 				{
 					if (!expectedLogFilePath.Contains(":"))
@@ -571,7 +571,7 @@ namespace FTP4ELOConfig
 								parameters += "--targetdir \"" + homeDir.TrimEnd('\\') + "\" ";
 								parameters += "--wait"; //wait for system process
 
-								FileDownloadAction downloadInfo = (FileDownloadAction)dlg.Actions[0];
+								FileDownloadAction downloadInfo = dlg.Actions[0];
 								if (downloadInfo.Success)
 								{
 									//simple heuristic for check
@@ -638,11 +638,8 @@ namespace FTP4ELOConfig
 
 						if (fileNames != null)
 						{
-							int jarCount = fileNames.Where(i => i.ToLower().EndsWith(".jar")).Count();
-
 							MemoryStream[] objectStreams = (MemoryStream[])dataEx.GetData("FileContents");
 							StringBuilder log = new StringBuilder();
-							bool isError = false;
 							for (int i = 0; i < objectStreams.Length; i++)
 							{
 
@@ -663,7 +660,6 @@ namespace FTP4ELOConfig
 									if (!string.IsNullOrEmpty(destDir))
 									{
 										string destPath = Path.Combine(destDir, Path.GetFileName(fileNames[i]));
-										string tmpFile = destPath + ".tmp";
 										bool existed = File.Exists(destPath);
 										using (FileStream fs = new FileStream(destPath, FileMode.Create, FileAccess.Write, FileShare.ReadWrite))
 										{
@@ -681,7 +677,6 @@ namespace FTP4ELOConfig
 								catch (Exception ex)
 								{
 									log.AppendLine(fileNames[i] + " --> ERROR (" + ex.Message + ")");
-									isError = true;
 								}
 							}
 
@@ -727,7 +722,7 @@ namespace FTP4ELOConfig
 							container.Controls.Add(control);
 							control.Dock = DockStyle.Fill;
 							pnl.Text = control.Text;
-							pnl.Tag = (object)control;
+							pnl.Tag = control;
 
 						}
 
@@ -747,7 +742,7 @@ namespace FTP4ELOConfig
 							container.Controls.Add(control);
 							control.Dock = DockStyle.Fill;
 							pnl.Text = control.Text;
-							pnl.Tag = (object)control;
+							pnl.Tag = control;
 
 						}
 
@@ -840,21 +835,21 @@ namespace FTP4ELOConfig
 				string exportDir = System.IO.Path.Combine(Belveza.Ftp4Elo.Configuration.Ftp4EloGlobals.ExportPath, "ImportJobs_Export_" + dt.ToString("yyyyMMddHHmmss"));
 				if (!System.IO.Directory.Exists(exportDir))
 					System.IO.Directory.CreateDirectory(exportDir);
-				List<ImportDir> selectedObjects = ((List<object>)ctl.GetSelectedObjects()).Cast<ImportDir>().ToList();
+				List<ImportDir> selectedObjects = ctl.GetSelectedObjects().Cast<ImportDir>().ToList();
 				foreach (ImportDir importDefinition in selectedObjects)
 				{
-					string backup = importDefinition.Alias;
+					string alias = importDefinition.Alias;
 					string aliasValidFileName = "";
 					char[] invalidChars = System.IO.Path.GetInvalidFileNameChars();
-					for (int i = 0; i < backup.Length; i++)
+					for (int i = 0; i < alias.Length; i++)
 					{
-						if (invalidChars.Contains(backup[i]))
+						if (invalidChars.Contains(alias[i]))
 						{
 							aliasValidFileName = aliasValidFileName + "_";
 						}
 						else
 						{
-							aliasValidFileName = aliasValidFileName + backup[i];
+							aliasValidFileName = aliasValidFileName + alias[i];
 						}
 					}
 					string outDir = System.IO.Path.Combine(exportDir, aliasValidFileName);
@@ -959,7 +954,7 @@ namespace FTP4ELOConfig
 						ServerConfig serverConfig = ServerConfig.GetInstance();
 						foreach (ImportDir importDefinition in importDefinitions)
 						{
-							ImportDir oldDefinition = (ImportDir)serverConfig.ImportDirectories.GetByAliasName(importDefinition.Alias);
+							ImportDir oldDefinition = serverConfig.ImportDirectories.GetByAliasName(importDefinition.Alias);
 							if (oldDefinition != null)
 							{
 								dtImportDefinitions.PutCaptionCheck(importDefinition, $"{importDefinition.ToString()} (will be overwritten)", false);
@@ -969,10 +964,10 @@ namespace FTP4ELOConfig
 						{
 							if (dlg2.ShowDialog() == DialogResult.OK)
 							{
-								IEnumerable<ImportDir> selectedDefinitions = ((object[])dtImportDefinitions.GetCheckedObjects()).Cast<ImportDir>();
+								IEnumerable<ImportDir> selectedDefinitions = dtImportDefinitions.GetCheckedObjects().Cast<ImportDir>();
 								foreach (ImportDir importDefinition in selectedDefinitions)
 								{
-									ImportDir oldDefinition = (ImportDir)serverConfig.ImportDirectories.GetByAliasName(importDefinition.Alias);
+									ImportDir oldDefinition = serverConfig.ImportDirectories.GetByAliasName(importDefinition.Alias);
 									if (oldDefinition != null)
 										serverConfig.ImportDirectories.Remove(oldDefinition);
 									serverConfig.ImportDirectories.Add(importDefinition);
