@@ -208,7 +208,7 @@ namespace Belveza.Diagnostics.Loggers.Log4j
         public static void OpenLogFile(string fileName, LogFileViewer viewer = LogFileViewer.SystemDefault, string addSearchPath = null)
         {
             string ext = ".log";
-            string verb = null;
+            string command = null;
 
             if (viewer == LogFileViewer.NotepadPlusPlus)
             {
@@ -243,25 +243,25 @@ namespace Belveza.Diagnostics.Loggers.Log4j
 
                 if (!string.IsNullOrEmpty(npp))
                 {
-                    verb = "\"" + npp + "\" %1";
+                    command = "\"" + npp + "\" %1";
                 }
             }
             else
             {
-                verb = GetShellCommand(ext, "open");
+                command = GetShellCommand(ext, "open");
             }
 
-            if (!string.IsNullOrEmpty(verb))
+            if (!string.IsNullOrEmpty(command))
             {
                 // A command that already quotes %1 gets the bare name; otherwise quotes are added
                 // so paths with spaces stay one argument.
-                if (verb.Contains("\"%1\""))
+                if (command.Contains("\"%1\""))
                 {
-                    verb = verb.Replace("%1", fileName);
+                    command = command.Replace("%1", fileName);
                 }
                 else
                 {
-                    verb = verb.Replace("%1", "\"" + fileName + "\"");
+                    command = command.Replace("%1", "\"" + fileName + "\"");
                 }
 
                 Type shellObjType = Type.GetTypeFromProgID("WScript.Shell");
@@ -269,7 +269,7 @@ namespace Belveza.Diagnostics.Loggers.Log4j
                 try
                 {
                     shellObj = Activator.CreateInstance(shellObjType);
-                    shellObj.Run(verb);
+                    shellObj.Run(command);
                 }
                 finally
                 {
