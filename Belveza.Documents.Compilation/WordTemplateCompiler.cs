@@ -180,7 +180,7 @@ public class WordTemplateCompiler
                                 {
                                     // Only columns typed exactly as decimal get totals; double or
                                     // int columns are ignored.
-                                    sums.Add(c.ColumnName, (decimal)0);
+                                    sums.Add(c.ColumnName, 0m);
                                 }
                             }
                             //Vorlagenzeile entsprechend ersetzen
