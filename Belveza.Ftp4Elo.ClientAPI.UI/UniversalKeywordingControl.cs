@@ -362,8 +362,6 @@ namespace Belveza.Ftp4Elo.ClientAPI.UI
 
                 String[] arr = null;
                 try {
-                    String exp = holder.Mapping.ExportMapping;
-
                     if (holder.Property.Type == BusinessPropertyType.DynamicEnum) {
                         // Replaces the suggestions with at most 20 search terms that start with
                         // the typed text.
