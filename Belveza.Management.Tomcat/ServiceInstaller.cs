@@ -26,7 +26,7 @@ namespace Belveza.Management.Tomcat
             [DllImport("Advapi32.dll", SetLastError=true)]
             public static extern IntPtr CreateService(IntPtr hManager, string lpSvcName, string lpDisplayName, SERVICE_ACCESS dwDesiredAccess, int dwServiceType, int dwStartType, int dwErrorControl, string lpPathName, string lpLoadOrderGroup, int lpdwTagId, string lpDependencies, string lpServiceStartName, string lpPassword);
             [DllImport("advapi32.dll", SetLastError=true)]
-            public static extern IntPtr OpenService(IntPtr hManager, string lpSvcName, int dwNumServiceArgs);
+            public static extern IntPtr OpenService(IntPtr hManager, string lpSvcName, int dwDesiredAccess);
             [DllImport("advapi32.dll", SetLastError=true)]
             public static extern int DeleteService(IntPtr hService);
             [DllImport("kernel32.dll")]
@@ -227,8 +227,7 @@ namespace Belveza.Management.Tomcat
                 if(hSCManager != IntPtr.Zero)
                 {
                     // 0x00010000 is the standard DELETE access right, which is the least
-                    // DeleteService needs. The third argument is the desired access, despite its
-                    // name.
+                    // DeleteService needs.
                     IntPtr hService = APIWrapper.OpenService(
                         hSCManager,
                         m_servicename,

@@ -65,8 +65,7 @@ namespace Belveza.Management.Tomcat
                 ci.Password = m_options.ComputerPassword;
                 ci.HostName = m_options.ComputerName;
                 ci.Port = m_options.ComputerPort;
-                CommandRunner runner = new CommandRunner(ci);
-                m_commandRunner = runner;
+                m_commandRunner = new CommandRunner(ci);
             }
             return m_commandRunner;
         }

@@ -82,8 +82,7 @@ namespace Belveza.Management.Tomcat
                 client.Credentials = new NetworkCredential(m_connectionInfo.UserName,
                                                      m_connectionInfo.Password
                                                      );
-                string data = null;
-                data = client.DownloadString(url + "manager/text/serverinfo");
+                string data = client.DownloadString(url + "manager/text/serverinfo");
                 // Lines are split on '\n' only. A trailing '\r' is removed by Trim on the value.
                 string[] lines = data.Split('\n');
                 for(int i = 0; i< lines.Length; i++)

@@ -29,11 +29,7 @@ namespace Belveza.Management.Tomcat
         /// </summary>
         public WebAppContainerConnectionInfo Clone()
         {
-            WebAppContainerConnectionInfo ret = null;
-
-            ret = (WebAppContainerConnectionInfo)MemberwiseClone();
-
-            return ret;
+            return (WebAppContainerConnectionInfo)MemberwiseClone();
         }
 
         /// <summary>
