@@ -66,10 +66,10 @@ namespace Belveza.Parsers.Expressions.JavaScript
             // Captures a named function and its parameter names; a declaration with default values
             // is registered with the names up to the first one that has a default value.
             Regex regEx = new Regex(@"function\s+(\w+)\(\s*(\w+(?:\s*,\s*\w+)*)?[^)]*\)");
-            foreach (Match matches in regEx.Matches(scriptCode))
+            foreach (Match match in regEx.Matches(scriptCode))
             {
-                string functionName = matches.Groups[1].Value;
-                string paramString = matches.Groups[2].Value;
+                string functionName = match.Groups[1].Value;
+                string paramString = match.Groups[2].Value;
 
                 //Skip single letter functions
                 if (functionName.Length == 1) continue;
@@ -85,13 +85,13 @@ namespace Belveza.Parsers.Expressions.JavaScript
                 {
                     // split the parameters name
                     string[] parameters = paramString.Split(',');
-                    for (int parameterCount = 0; parameterCount < parameters.Length; ++parameterCount)
+                    for (int parameterIndex = 0; parameterIndex < parameters.Length; ++parameterIndex)
                     {
                         // Reset for each parameter, so a prefix match on one parameter never
                         // carries over to the next; anything without a known prefix stays a
                         // string.
                         paramType = typeof(string);
-                        string parameter = parameters[parameterCount].Trim();
+                        string parameter = parameters[parameterIndex].Trim();
 
                         // Try to retreive the parameter type from the prefix
                         if (parameter.StartsWith("obj")) paramType = typeof(object);
