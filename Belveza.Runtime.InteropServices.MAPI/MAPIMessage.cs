@@ -622,13 +622,10 @@ namespace Belveza.Runtime.InteropServices.MAPI
                     long higherOrder = filetime.DateTimeHigh;
                     long lowerOrder = filetime.DateTimeLow;
                     long longVal = (higherOrder << 32) | lowerOrder;
-                    long high = 0;
-
-                    high = longVal;
                     // FILETIME counts 100-ns ticks from 1601 UTC. The result is converted to local
                     // time, so DateReceived and DateCreated hold local times here. The .eml path
                     // instead stores the header Date as it is.
-                    DateTime dt = DateTime.FromFileTimeUtc(high).ToLocalTime();
+                    DateTime dt = DateTime.FromFileTimeUtc(longVal).ToLocalTime();
                     if (mapiObject is MAPIMessage)
                     {
                         MAPIMessage msg = (MAPIMessage)mapiObject;
@@ -714,7 +711,6 @@ namespace Belveza.Runtime.InteropServices.MAPI
         internal static void processProperties(IStorage stg, ProcessPropertyHandler handler)
         {
             IEnumSTATSTG enumSTGTG = null;
-            IStream iStreamMessage = null;
 
             stg.EnumElements(0, IntPtr.Zero, 0, out enumSTGTG);
 
@@ -1006,15 +1002,15 @@ namespace Belveza.Runtime.InteropServices.MAPI
                                 // stream without a terminator relies on memory after the array.
                                 // Values of other types stay null, and the switch below then
                                 // stores null for them.
-                                propValue = (String)Marshal.PtrToStringUni(pinnedBytes.AddrOfPinnedObject());
+                                propValue = Marshal.PtrToStringUni(pinnedBytes.AddrOfPinnedObject());
                             }
                             else if (propType == PropType.PT_STRING8)
                             {
-                                propValue = (String)Marshal.PtrToStringAnsi(pinnedBytes.AddrOfPinnedObject());
+                                propValue = Marshal.PtrToStringAnsi(pinnedBytes.AddrOfPinnedObject());
                             }
                             else if (propType == PropType.PT_LONG)
                             {
-                                propValue = (Int32)Marshal.ReadInt32(pinnedBytes.AddrOfPinnedObject());
+                                propValue = Marshal.ReadInt32(pinnedBytes.AddrOfPinnedObject());
                             }
                             pinnedBytes.Free();
                             Marshal.ReleaseComObject(iStreamMessage);
@@ -1054,7 +1050,7 @@ namespace Belveza.Runtime.InteropServices.MAPI
                                     {
                                         string senderAddress = (string)propValue;
                                         if (!string.IsNullOrEmpty(senderAddress))
-                                            mapiMessage.SenderAddress = (string)propValue;
+                                            mapiMessage.SenderAddress = senderAddress;
 
                                         break;
                                     }
@@ -1156,7 +1152,7 @@ namespace Belveza.Runtime.InteropServices.MAPI
 
                                 IStorage attachmentStorage;
                                 // The mode combines a share-exclusive flag with a transacted flag.
-                                stg.OpenStorage(name, null, 0x00010000 | 0x00000010, IntPtr.Zero, 0, out attachmentStorage);
+                                stg.OpenStorage(name, null, (int)(STGM.TRANSACTED | STGM.SHARE_EXCLUSIVE), IntPtr.Zero, 0, out attachmentStorage);
 
                                 if (!string.IsNullOrEmpty(((MAPIAttachment)mapiObject).DisplayName))
                                     ((MAPIAttachment)mapiObject).FileName = string.Format("{0}.msg", ((MAPIAttachment)mapiObject).DisplayName);
@@ -1176,7 +1172,7 @@ namespace Belveza.Runtime.InteropServices.MAPI
                     IStorage attachmentStorage;
                     MAPIAttachment mapiAttachment = new MAPIAttachment();
 
-                    stg.OpenStorage(rgElt[0].pwcsName, null, 0x10, IntPtr.Zero, 0, out attachmentStorage);
+                    stg.OpenStorage(rgElt[0].pwcsName, null, (int)STGM.SHARE_EXCLUSIVE, IntPtr.Zero, 0, out attachmentStorage);
                     // Attachment storages are parsed before they are added to the collection. The
                     // casts assume the owner is a MAPIMessage; an "__attach" element under an
                     // attachment would throw.
@@ -1202,7 +1198,7 @@ namespace Belveza.Runtime.InteropServices.MAPI
                 else if (rgElt[0].pwcsName == "__nameid_version1.0")
                 {
                     IStorage streamStorage;
-                    stg.OpenStorage(rgElt[0].pwcsName, null, 0x00000010, IntPtr.Zero, 0, out streamStorage);
+                    stg.OpenStorage(rgElt[0].pwcsName, null, (int)STGM.SHARE_EXCLUSIVE, IntPtr.Zero, 0, out streamStorage);
 
                     if (mapiObject is MAPIMessage)
                         ((MAPIMessage)mapiObject).m_nameIdStorage = streamStorage;
@@ -1313,7 +1309,6 @@ namespace Belveza.Runtime.InteropServices.MAPI
             session.SetEncoding(ENCODINGTYPE.IET_RFC1522);
 
             IStream iStreamMessage = null;
-            IntPtr pStream = System.IntPtr.Zero;
 
             er = APIWrapper.OpenStreamOnFile(APIWrapper.MAPIAllocateBuffer,
                                                APIWrapper.MAPIFreeBuffer,
@@ -1376,7 +1371,6 @@ namespace Belveza.Runtime.InteropServices.MAPI
         public static void ConvertToEML(string inputFile, string outputFile)
         {
             IStorage iStorage = null;
-            MAPIMessage mapiMessage = null;
 
             // The file is opened transacted with deny-write sharing, so other readers may keep it
             // open while the conversion reads it.
@@ -1433,7 +1427,6 @@ namespace Belveza.Runtime.InteropServices.MAPI
 
 
                 IStream iStreamMessage = null;
-                IntPtr pStream = System.IntPtr.Zero;
 
                 er = APIWrapper.OpenStreamOnFile(APIWrapper.MAPIAllocateBuffer,
                                              APIWrapper.MAPIFreeBuffer,
@@ -1876,8 +1869,6 @@ namespace Belveza.Runtime.InteropServices.MAPI
         {
             IStorage iStorage = null;
             MAPIMessage mapiMessage = null;
-            int er = 0;
-            IMessage iMessage = null;
             int rv = 0;
             UnsafeLockBytesOnStream ulb = null;
             // A file on disk is opened transacted with deny-write sharing. A caller's stream is

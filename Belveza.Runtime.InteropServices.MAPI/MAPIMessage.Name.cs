@@ -33,7 +33,6 @@ namespace Belveza.Runtime.InteropServices.MAPI
     {
         public static string GetSenderEmailAddress(this MAPIMessage mm)
         {
-            var addr = mm.From?.Split(' ');
             var si = mm.GetSenderInfo();
             return si.EmailAddress;
         }

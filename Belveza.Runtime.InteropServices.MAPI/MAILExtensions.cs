@@ -177,10 +177,6 @@ namespace Belveza.Runtime.InteropServices.MAPI
         public static MAPISenderInfo ExtractSenderInfo(string senderLine)
         {
             // The sender line is never parsed and the result is always null, whatever the input.
-            MAPISenderInfo myInfo = new MAPISenderInfo();
-
-            Regex r = new Regex(@"[\w-\.]+@([\w-]+\.)+[\w-]{2,4}");
-
             return null;
         }
     }

@@ -28,7 +28,7 @@ namespace Belveza.Runtime.InteropServices.MAPI
 		public static ILockBytes GetLockBytes(this byte[] data)
 		{
 			ILockBytes result;
-			var r = APIWrapper.CreateILockBytesOnHGlobal(IntPtr.Zero, true, out result);
+			APIWrapper.CreateILockBytesOnHGlobal(IntPtr.Zero, true, out result);
 			var ptr = Marshal.AllocHGlobal(data.Length);
 			Marshal.Copy(data, 0, ptr, data.Length);
 			UIntPtr written;

@@ -1,6 +1,5 @@
 using System;
 using System.Collections.Generic;
-using System.Text.RegularExpressions;
 using System.Runtime.InteropServices;
 using System.Runtime.InteropServices.ComTypes;
 using System.IO;
@@ -52,7 +51,6 @@ namespace Belveza.Runtime.InteropServices.MAPI
                 // A fresh document per file, so each .xml holds one message's metadata.
                 XmlDocument xml = new XmlDocument();
 
-                var email = new Regex(@"(?<Name>(""|')([^\""'])+(""|'))(\s)?(?<Email>(<([^>])+>))?");
                 bool converted = false;
                 try
                 {
@@ -61,7 +59,6 @@ namespace Belveza.Runtime.InteropServices.MAPI
                         Dictionary<string, object> metadata = new Dictionary<string, object>();
 
 
-                        string tmpFileName = fileName + ".eml";
                         using (var mm= MAPIMessage.FromFile(fileName, msg))  
                         {
                             MAILAddress[] addresses = mm.GetMAILAddresses();
@@ -123,7 +120,6 @@ namespace Belveza.Runtime.InteropServices.MAPI
                 }
                 catch (Exception ex)
                 {
-                    var file = Path.GetFileName(fileName);
                     retVal.Add(ex.ToString());
                 }
             }
