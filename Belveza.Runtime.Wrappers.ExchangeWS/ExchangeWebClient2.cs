@@ -243,7 +243,7 @@ namespace Belveza.Runtime.Wrappers.ExchangeWS
                     Folder inbox = Folder.Bind(m_service, WellKnownFolderName.Inbox);
                     AlternateId altId = new AlternateId(IdFormat.EwsId, inbox.Id.UniqueId, m_config.UserName);
                     AlternateIdBase casid = m_service.ConvertId(altId, IdFormat.EwsId);
-                    Mailbox mbox2 = (Mailbox)((AlternateId)casid).Mailbox;
+                    Mailbox mbox2 = ((AlternateId)casid).Mailbox;
                     rt = mbox2.Address;
                     m_config.MailAddress = rt;
                 }
