@@ -95,7 +95,6 @@ namespace Belveza.Runtime.Wrappers.ExchangeWS.UI
 
         private void refreshDataSource(Microsoft.Exchange.WebServices.Data.Folder folder, ExchangeWebClient2 client, int addIndex)
         {
-            int i = 0;
             try
             {
                 // A non-null folder starts a new folder at offset 0 and replaces the stored folder

@@ -186,7 +186,7 @@ namespace Belveza.Runtime.Wrappers.ExchangeWS.UI
                 folder.Nodes.Clear();
                 var folderTag = (ItemExchangeTag)folder.Tag;
 
-                this.fillNode(folder, folderTag.FolderObject, (folderTag).Client);
+                this.fillNode(folder, folderTag.FolderObject, folderTag.Client);
             }
         }
 
